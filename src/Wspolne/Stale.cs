@@ -1,0 +1,12 @@
+namespace DaldeZo.Wspolne
+{
+    /// <summary>
+    /// Holds no members yet.
+    /// </summary>
+    public class Stale
+    {
+        public Stale()
+        {
+        }
+    }
+}
