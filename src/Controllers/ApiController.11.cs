@@ -15,8 +15,6 @@ using Microsoft.AspNetCore.SpaServices.Prerendering;
 using Newtonsoft.Json.Serialization;
 using System.Text.Encodings.Web;
 using Newtonsoft.Json;
-using DaldeZo.Klasy;
-using DaldeZo.ModelzPL;
 using Microsoft.AspNetCore.WebUtilities;
 
 namespace DaldeZo.Controllers

@@ -7,7 +7,6 @@ using FirebirdSql.Data.FirebirdClient;
 using Microsoft.AspNetCore.Authorization;
 using System.Text;
 using Microsoft.Extensions.Logging;
-using static DaldeZo.Wspolne.GlownyBackend;
 
 
 namespace DaldeZo.Controllers
@@ -32,7 +31,7 @@ namespace DaldeZo.Controllers
                 if (!dane.Id.Equals("-1"))
                 {
                     FbCommand polecenie = new FbCommand("update konta_grupyd set szablon_konta=cast(@nazwa as varchar(50) character set UTF8)  where id=@id", m);
-                    FirebirdSql.Data.FirebirdClient.FbParameter par1 = polecenie.Parameters.Add("@nazwa", FbDbType.Varchar);
+                    FirebirdSql.Data.FirebirdClient.FbParameter par1 = polecenie.Parameters.Add("@nazwa", FbDbType.VarChar);
                     par1.Value = dane.SzablonKonta;
                     FirebirdSql.Data.FirebirdClient.FbParameter par2 = polecenie.Parameters.Add("@id", FbDbType.Integer);
                     par2.Value = dane.Id;
@@ -42,7 +41,7 @@ namespace DaldeZo.Controllers
                 else
                 {
                     FbCommand polecenie = new FbCommand("insert into konta_grupyd (szablon_konta,idn) values (cast(@nazwa as varchar(50) character set UTF8),@idn) returning id", m);
-                    FirebirdSql.Data.FirebirdClient.FbParameter par1 = polecenie.Parameters.Add("@nazwa", FbDbType.Varchar);
+                    FirebirdSql.Data.FirebirdClient.FbParameter par1 = polecenie.Parameters.Add("@nazwa", FbDbType.VarChar);
                     par1.Value = dane.SzablonKonta;
                     FirebirdSql.Data.FirebirdClient.FbParameter par2 = polecenie.Parameters.Add("@idn", FbDbType.Integer);
                     par2.Value = dane.IdN;
@@ -136,7 +135,7 @@ namespace DaldeZo.Controllers
                 FbConnection m = new FbConnection(PolaczenieFB);
                 m.Open();
                 FbCommand polecenie = new FbCommand("update wyciagi_klienci set HasloPDF=cast(@haslo as varchar(50) character set UTF8)  where id=@id", m);
-                FirebirdSql.Data.FirebirdClient.FbParameter par1 = polecenie.Parameters.Add("@haslo", FbDbType.Varchar);
+                FirebirdSql.Data.FirebirdClient.FbParameter par1 = polecenie.Parameters.Add("@haslo", FbDbType.VarChar);
                 par1.Value = klient.HasloPDF;
                 FirebirdSql.Data.FirebirdClient.FbParameter par2 = polecenie.Parameters.Add("@id", FbDbType.Integer);
                 par2.Value = klient.ID;
@@ -232,15 +231,15 @@ namespace DaldeZo.Controllers
                         " adr_ulica=cast(@adr_ulica as varchar(100) character set UTF8), adr_KodPocztowy=@pusty, adr_miejscowosc=@pusty," +
                         " adk_ulica=cast(@adk_ulica as varchar(100) character set UTF8), adk_KodPocztowy=@pusty, adk_miejscowosc=@pusty, RECZNIEZMIENIONANAZWAKLIENTA=1 " +
                         " where id=@id", m);
-                    FirebirdSql.Data.FirebirdClient.FbParameter par1 = polecenie.Parameters.Add("@nazwa", FbDbType.Varchar);
+                    FirebirdSql.Data.FirebirdClient.FbParameter par1 = polecenie.Parameters.Add("@nazwa", FbDbType.VarChar);
                     par1.Value = nazwaklienta;
 
-                    FirebirdSql.Data.FirebirdClient.FbParameter par2 = polecenie.Parameters.Add("@adr_ulica", FbDbType.Varchar);
+                    FirebirdSql.Data.FirebirdClient.FbParameter par2 = polecenie.Parameters.Add("@adr_ulica", FbDbType.VarChar);
                     par2.Value = adr_ulica;
-                    FirebirdSql.Data.FirebirdClient.FbParameter par3 = polecenie.Parameters.Add("@pusty", FbDbType.Varchar);
+                    FirebirdSql.Data.FirebirdClient.FbParameter par3 = polecenie.Parameters.Add("@pusty", FbDbType.VarChar);
                     par3.Value = "";
 
-                    FirebirdSql.Data.FirebirdClient.FbParameter par4 = polecenie.Parameters.Add("@adk_ulica", FbDbType.Varchar);
+                    FirebirdSql.Data.FirebirdClient.FbParameter par4 = polecenie.Parameters.Add("@adk_ulica", FbDbType.VarChar);
                     par4.Value = adk_ulica;
 
                     FirebirdSql.Data.FirebirdClient.FbParameter par5 = polecenie.Parameters.Add("@jednostka", FbDbType.SmallInt);
@@ -284,7 +283,7 @@ namespace DaldeZo.Controllers
                     FbCommand polecenie = new FbCommand("update wyciagi_konta set OpisKonta=cast(@OpisKonta as varchar(200) character set UTF8), TypWyciagu=@TypWyciagu, IDWzornika=@IDWzornika, " +
                         " FormaWysylki=@FormaWysylki, DOLACZMT940=@DOLACZMT940, DOLACZELIXIR=@DOLACZELIXIR, ZMIANADANYCHWSTOSUNKUDOWZORCA=1" +
                           " where id=@id", m);
-                    FirebirdSql.Data.FirebirdClient.FbParameter par1 = polecenie.Parameters.Add("@OpisKonta", FbDbType.Varchar);
+                    FirebirdSql.Data.FirebirdClient.FbParameter par1 = polecenie.Parameters.Add("@OpisKonta", FbDbType.VarChar);
                     par1.Value = konto.Opiskonta;
                     FirebirdSql.Data.FirebirdClient.FbParameter par5 = polecenie.Parameters.Add("@TypWyciagu", FbDbType.SmallInt);
                     par5.Value = konto.TypWyciagu;
@@ -331,7 +330,7 @@ namespace DaldeZo.Controllers
                 try
                 {
                     FbCommand polecenie = new FbCommand("update wyciagi_email set adres_email=@adres where id=@id", m);
-                    polecenie.Parameters.Add("@adres", FirebirdSql.Data.FirebirdClient.FbDbType.Varchar);
+                    polecenie.Parameters.Add("@adres", FirebirdSql.Data.FirebirdClient.FbDbType.VarChar);
                     polecenie.Parameters.Add("@id", FirebirdSql.Data.FirebirdClient.FbDbType.Integer);
                     ((FirebirdSql.Data.FirebirdClient.FbParameter)(polecenie.Parameters[0])).Value = email.Adres;
                     ((FirebirdSql.Data.FirebirdClient.FbParameter)(polecenie.Parameters[1])).Value = email.Id;

@@ -308,6 +308,55 @@ namespace DaldeZo.Controllers
         /// The JSON body for the e-mail endpoints. The ids are int here while the columns are bound
         /// as BigInt.
         /// </summary>
+        public class GrupaKontN
+        {
+            public string Id { get; set; }
+            public string Text { get; set; }
+        }
+        public class GrupaKontD
+        {
+            public string Id { get; set; }
+            public string IdN { get; set; }
+            public string SzablonKonta { get; set; }
+        }
+        public class KlientWyciagow
+        {
+            public string ID { get; set; }
+            public string Modulo { get; set; }
+            public string Nazwa { get; set; }
+            public string JednostkaBanku { get; set; }
+            public string JednostkaBankuID { get; set; }
+            public string Pesel { get; set; }
+            public string NIP { get; set; }
+            public string TelefonDomowy { get; set; }
+            public string TelefonPraca { get; set; }
+            public string TelefonKomorka { get; set; }
+            public string EmailKartoteka { get; set; }
+            public string TypKlienta { get; set; }
+            public string FormaPrawna { get; set; }
+            public string HasloPDF { get; set; }
+            public string NieWysylajEmail { get; set; }
+            public string FormatkaKlienta { get; set; }
+            public string JestRecznieZmieniany { get; set; }
+            public string AdresZamieszkania { get; set; }
+            public string AdresKorespondencja { get; set; }
+        }
+        public class KontoKlienta
+        {
+            public string IdKonta { get; set; }
+            public string NRB { get; set; }
+            public string MKU { get; set; }
+            public string Opiskonta { get; set; }
+            public string Nazwawzornika { get; set; }
+            public string TypWyciagu { get; set; }
+            public string RodzajWysylki { get; set; }
+            public string IdWzornika { get; set; }
+            public string Waluta { get; set; }
+            public string IdKontaWDefbank { get; set; }
+            public string IdKlienta { get; set; }
+            public string Mt940 { get; set; }
+            public string Elix { get; set; }
+        }
         public class EmailKlienta
         {
             public int Id { get; set; }

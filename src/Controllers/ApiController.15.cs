@@ -96,11 +96,11 @@ namespace DaldeZo.Controllers
 
                 while (czytnik.Read())
                 {
-                    lista.Add(new EmailKlienta(){Id = czytnik.GetValue(0).ToString(),
+                    lista.Add(new EmailKlienta(){Id = Convert.ToInt32(czytnik.GetValue(0)),
                                                  Adres = czytnik.GetValue(1).ToString(),
                                                  NRB = czytnik.GetValue(2).ToString(),
-                                                 IDKlienta = czytnik.GetValue(3).ToString(),
-                                                 IDKonta = czytnik.GetValue(4).ToString()});
+                                                 IDKlienta = Convert.ToInt32(czytnik.GetValue(3)),
+                                                 IDKonta = Convert.ToInt32(czytnik.GetValue(4))});
                 }
 
                 polaczenie.Close();

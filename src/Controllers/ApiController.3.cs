@@ -15,7 +15,6 @@ using FirebirdSql.Data;
 using System.Data;
 using FirebirdSql.Data.FirebirdClient;
 using System.Text.RegularExpressions;
-using ChilkatDnCore;
 using Microsoft.Extensions.Options;
 using DaldeZo.Wspolne;
 

@@ -12,7 +12,6 @@ using System.Text;
 using System.Data;
 using System.Runtime;
 
-using ChilkatDnCore;
 
 using Novell.Directory.Ldap;
 using Microsoft.AspNetCore.Http;

@@ -13,7 +13,6 @@ using Microsoft.AspNetCore.Authentication.Cookies;
 using System.Net.Sockets;
 using Microsoft.Extensions.Configuration;
 using System.Linq.Expressions;
-using Chilkat;
 using DaldeZo.Wspolne;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.AspNetCore.Http.Features;

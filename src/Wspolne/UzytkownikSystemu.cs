@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Microsoft.Extensions.Configuration;
 using FirebirdSql.Data.FirebirdClient;
-using Chilkat;
 
 namespace DaldeZo.Wspolne
 {

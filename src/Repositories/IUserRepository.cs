@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+using DaldeZo.Wspolne;
+
+namespace DaldeZo.Repositories
+{
+    /// <summary>
+    /// Settings, the CRM lists shared by all requests, password encoding and the directory's accounts.
+    /// </summary>
+    public interface IUserRepository
+    {
+        string DajPolaczenieFB();
+        string DajPolaczenieFB_STIR();
+        bool DajTylkoSTIR();
+        List<ZgodaKlienta> GetGwszystkieZgodyKlientowCRM1();
+        void SetGwszystkieZgodyKlientowCRM1(List<ZgodaKlienta> lista);
+        List<KontoKlientaCRM> GetGwszystkieKontaKlientowCRM();
+        void SetGwszystkieKontaKlientowCRM(List<KontoKlientaCRM> lista);
+        string ZakodujHaslo(string haslo);
+        string OdkodujHaslo(string haslo);
+        List<UzytkownikAD> DajListeUzytkownikowAD();
+    }
+}
