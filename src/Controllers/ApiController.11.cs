@@ -117,9 +117,7 @@ namespace DaldeZo.Controllers
                     sqc.Parameters.Add("@organ",FbDbType.Text).Value = dane.Organ;
                     sqc.Parameters.Add("@data_ost_zmiany",FbDbType.Date).Value = dataZmian;
                     sqc.Parameters.Add("@sygnatura_post",FbDbType.Text).Value = dane.Sygnatura_post;
-                    // The enforcement-body column is always written empty here, whatever the
-                    // client sends.
-                    sqc.Parameters.Add("@organ_egzekucyjny",FbDbType.Text).Value = "";
+                    sqc.Parameters.Add("@organ_egzekucyjny",FbDbType.Text).Value = dane.Organ_egzekucyjny;
                     sqc.Parameters.Add("@kwota_stala",FbDbType.Numeric).Value = Convert.ToDouble(dane.Kwota_stala.Replace(".", ","));
                     sqc.Parameters.Add("@kwota_podlegajaca_naliczeniu_od",FbDbType.Numeric).Value = Convert.ToDouble(dane.Kwota_podlegajaca_nalicz_ods.Replace(".", ","));
                     sqc.Parameters.Add("@dotychczasowe_odsetki",FbDbType.Numeric).Value = Convert.ToDouble(dane.Dotychczasowe_odsetki.Replace(".", ","));
@@ -457,8 +455,13 @@ namespace DaldeZo.Controllers
                 // Carries the list of client numbers loaded from a file, if the caller sent one.
                 sqc2.Parameters.Add("@poleBlob", FbDbType.Text).Value = dane.ListaModuloZPliku;
 
-
+                FbParameter param = new FbParameter("id", FbDbType.BigInt)
+                {
+                    Direction = ParameterDirection.Output,
+                };
+                sqc2.Parameters.Add(param);
                 sqc2.ExecuteNonQuery();
+                WynikF.Wynik1 = param.Value.ToString();
                 connection.Close();
 
             
@@ -470,8 +473,8 @@ namespace DaldeZo.Controllers
                 WynikF.Wynik1 = ex.ToString();
             }
 
-            // On success Wynik1 stays empty because the new task ID is not read back from the
-            // insert.
+            // On success Wynik1 returns the queued task ID, which the client can use to follow the
+            // letter.
             return WynikF;
         }
 

@@ -188,7 +188,7 @@ from crm_klienci as a ";
                         }
 
                         KontaKlientaCRM tymKonta = new KontaKlientaCRM();
-                        bool MaAktywnyRachunek = false;
+                        bool MaAktywnyRachunek = Reader.GetInt64(25).Equals(1);
                         if (parametry.PobierzKonta)
                         {
                             // Only the accounts whose Idkwd equals this client's IDKlientaWDefbank
@@ -200,8 +200,7 @@ from crm_klienci as a ";
                                 if (tymKonta.WszystkieKonta[ik].Czynne)
                                 {
                                     // One active account is enough, so the scan stops at the first
-                                    // one. With PobierzKonta off, MaAktywnyRachunek stays false no
-                                    // matter what column 25 holds.
+                                    // one. With PobierzKonta off, column 25 alone decides.
                                     MaAktywnyRachunek = true;
                                     break;
                                 }
