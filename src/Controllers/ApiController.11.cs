@@ -43,6 +43,8 @@ namespace DaldeZo.Controllers
              // otherwise the row with that ID is updated.
              bool czyNowa = dane.Id.Equals("-1");
             
+            try
+            {
             if (!string.IsNullOrEmpty(dane.Data_rej))
             {
                 // Dates arrive as dd.MM.yyyy text and are parsed with the invariant culture, so
@@ -80,8 +82,6 @@ namespace DaldeZo.Controllers
                 dataZmian = DateTime.Parse("1900-01-01T00:00:00.000Z");
             }
 
-            try
-            {
                 FbConnection connection = new FbConnection(PolaczenieFB);
                 connection.Open();
                 // The blockade row and its account rows share one transaction, so a failure on any
