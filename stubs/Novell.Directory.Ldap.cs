@@ -28,7 +28,6 @@ namespace Novell.Directory.Ldap
     {
         private readonly Dictionary<string, string> _atrybuty;
         public LdapEntry(Dictionary<string, string> atrybuty) { _atrybuty = atrybuty; }
-        public string Dn => _atrybuty.TryGetValue("distinguishedName", out var dn) ? dn : "";
         public LdapAttribute GetAttribute(string nazwa) => _atrybuty.TryGetValue(nazwa, out var w) ? new LdapAttribute(w) : null;
     }
 
@@ -105,7 +104,6 @@ namespace Novell.Directory.Ldap
             return wynik;
         }
 
-        public void Disconnect() { _zwiazany = false; }
-        public void Dispose() => Disconnect();
+        public void Dispose() { _zwiazany = false; }
     }
 }
