@@ -60,6 +60,16 @@ namespace DaldeZo.Tests
             }
         }
 
+        /// <summary>One column of a WYCIAGI_ZADANIA row, as text.</summary>
+        public string Pole(object id, string kolumna) => Sql($"select {kolumna} from wyciagi_zadania where id=@p0", id)?.ToString();
+
+        /// <summary>The number a query answers, e.g. a count(*).</summary>
+        public int Ile(string sql, params object[] wartosci) => Convert.ToInt32(Sql(sql, wartosci));
+
+        private static long _id = DateTime.Now.Ticks % 800000000 + 1200000000;
+        /// <summary>A fresh id for rows the tests insert themselves into tables without a generator.</summary>
+        public static long NoweId() => System.Threading.Interlocked.Increment(ref _id);
+
         /// <summary>A value unique to this run, for logins, names and numbers that must not collide.</summary>
         public static string Unikalny(string przedrostek = "T") => przedrostek + DateTime.Now.Ticks % 10000000000;
 

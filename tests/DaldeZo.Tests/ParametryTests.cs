@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Net.Http;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -12,9 +11,6 @@ namespace DaldeZo.Tests
     {
         private readonly Aplikacja _app;
         public ParametryTests(Aplikacja app) { _app = app; }
-
-        private static long _id = DateTime.Now.Ticks % 800000000 + 1200000000;
-        private static long NoweId() => Interlocked.Increment(ref _id);
 
         private object Parametr(string nazwa) => _app.Sql("select wartosc from parametry where nazwa=@p0", nazwa);
 
@@ -53,8 +49,8 @@ namespace DaldeZo.Tests
         {
             var klient = _app.Zaloguj();
             string u = Aplikacja.Unikalny("");
-            long w1 = NoweId(), w2 = NoweId(), w3 = NoweId(), s1 = NoweId(), s2 = NoweId(), o1 = NoweId(), o2 = NoweId();
-            int nr = 20000 + (int)(NoweId() % 10000);
+            long w1 = Aplikacja.NoweId(), w2 = Aplikacja.NoweId(), w3 = Aplikacja.NoweId(), s1 = Aplikacja.NoweId(), s2 = Aplikacja.NoweId(), o1 = Aplikacja.NoweId(), o2 = Aplikacja.NoweId();
+            int nr = 20000 + (int)(Aplikacja.NoweId() % 10000);
             string kod1 = "Z" + nr, kod2 = "Y" + nr;
             // Templates: two accepted of type 0, one of type 2 that the list leaves out.
             foreach (var (id, wzor, typ) in new[] { (w1, "Wzór B ", 0), (w2, "Wzór A ", 0), (w3, "Umowa ", 2) })
@@ -63,7 +59,7 @@ namespace DaldeZo.Tests
             _app.Sql("insert into crm_szablonykont (id, szablonkonta) values (@p0, @p1)", s2, "SZ2" + u);
             _app.Sql("insert into typformatki (nr, opis) values (@p0, @p1)", nr, "Formatka " + u);
             _app.Sql("insert into typformatki (nr, opis) values (@p0, @p1)", nr + 1, "Spółka " + u);
-            foreach (var (id, miasto) in new[] { (o1, "Łódź " + u), (o2, "Kraków " + u), (NoweId(), "Łódź " + u) })
+            foreach (var (id, miasto) in new[] { (o1, "Łódź " + u), (o2, "Kraków " + u), (Aplikacja.NoweId(), "Łódź " + u) })
                 _app.Sql("insert into crm_klienci (id, idklientawdefbank, modulo, adk_miejscowosc) values (@p0, @p0, @p0, @p1)", id, miasto);
             _app.Sql("insert into crm_osobyprowadzace (idklientawdefbank, pelnanazwa) values (@p0, @p1)", o1, "Nowak Anna " + u);
             _app.Sql("insert into crm_osobyprowadzace (idklientawdefbank, pelnanazwa) values (@p0, @p1)", o2, "Kowal Jan " + u);
@@ -88,7 +84,6 @@ namespace DaldeZo.Tests
         }
 
         private JToken Zapisz(HttpClient klient, string akcja, object dane) => klient.Wyslij("api/Api/" + akcja, dane);
-        private int Ile(string tabela, string warunek, object wartosc) => Convert.ToInt32(_app.Sql($"select count(*) from {tabela} where {warunek}", wartosc));
         private string Szablony(object idN) => (string)_app.Sql("select list(szablon_konta, ',') from (select szablon_konta from konta_grupyd where idn=@p0 order by szablon_konta)", idN);
 
         [Fact]
@@ -119,8 +114,8 @@ namespace DaldeZo.Tests
             Assert.Equal("C-1", Szablony(n));
             foreach (string g in new[] { n, k, istniejaca })
                 Assert.Equal("OK", (string)Zapisz(klient, "UsunN", new { Id = g })["odpowiedz"]);
-            Assert.Equal(0, Ile("konta_grupyn", "nazwa starting with @p0", nazwa));
-            Assert.Equal(0, Ile("konta_grupyd", "idn=@p0", n) + Ile("konta_grupyd", "idn=@p0", k) + Ile("konta_grupyd", "idn=@p0", istniejaca));
+            Assert.Equal(0, _app.Ile("select count(*) from konta_grupyn where nazwa starting with @p0", nazwa));
+            Assert.Equal(0, _app.Ile("select count(*) from konta_grupyd where idn=@p0", n) + _app.Ile("select count(*) from konta_grupyd where idn=@p0", k) + _app.Ile("select count(*) from konta_grupyd where idn=@p0", istniejaca));
             Assert.Equal("!", (string)Zapisz(klient, "UsunD", new { Id = "zle" })["odpowiedz"]);
         }
 
@@ -131,10 +126,10 @@ namespace DaldeZo.Tests
             string nazwa = Aplikacja.Unikalny("Grupa ");
             var zero = Zapisz(klient, "ZapiszZmianeN", new { Id = "0", Text = nazwa });
             Assert.Equal("OK|", zero["odpowiedz"] + "|" + zero["wynik1"]);
-            Assert.Equal(0, Ile("konta_grupyn", "nazwa=@p0", nazwa));
+            Assert.Equal(0, _app.Ile("select count(*) from konta_grupyn where nazwa=@p0", nazwa));
             string n = (string)Zapisz(klient, "ZapiszZmianeN", new { Id = "-1", Text = nazwa })["wynik1"];
             Zapisz(klient, "ZapiszZmianeD", new { Id = "0", IdN = n, SzablonKonta = "Z-0" });
-            Assert.Equal(0, Ile("konta_grupyd", "idn=@p0", n));
+            Assert.Equal(0, _app.Ile("select count(*) from konta_grupyd where idn=@p0", n));
             Assert.Equal("!", (string)Zapisz(klient, "ZapiszZmianeN", new { Id = "zle", Text = nazwa })["odpowiedz"]);
             Zapisz(klient, "UsunN", new { Id = n });
         }

@@ -13,7 +13,6 @@ namespace DaldeZo.Tests
         private readonly Aplikacja _app;
         public RejestryTests(Aplikacja app) { _app = app; }
 
-        private int Ile(string sql, params object[] p) => Convert.ToInt32(_app.Sql(sql, p));
 
         private static string Kod(string przedrostek)
         {
@@ -64,7 +63,7 @@ namespace DaldeZo.Tests
             Assert.Equal("ab1", _app.Sql("select kod from REJESTRY_JEDNOSTKA_ZESPOL where id=@p0 and nazwa=@p1", long.Parse(id), nazwa));
             // ta sama nazwa (inna wielkość liter) daje istniejącą jednostkę, bez drugiego wiersza
             Assert.Equal(id, DodajJednostke(k, nazwa.ToLower()));
-            Assert.Equal(1, Ile("select count(*) from REJESTRY_JEDNOSTKA_ZESPOL where upper(nazwa)=@p0", nazwa.ToUpper()));
+            Assert.Equal(1, _app.Ile("select count(*) from REJESTRY_JEDNOSTKA_ZESPOL where upper(nazwa)=@p0", nazwa.ToUpper()));
 
             Assert.Equal(id, DodajJednostke(k, nazwa + "b", id, "XY"));
             var j = k.Pobierz("api/Api/Rejestry_DajListeJednostek/1").Single(x => (string)x["id"] == id);
@@ -73,8 +72,8 @@ namespace DaldeZo.Tests
 
             _app.Sql("insert into REJESTRY_UZYT_JEDNOSTKI (SID, ID_JEDNOSTKI) values (@p0, @p1)", sid, long.Parse(id));
             Ok(k.Pobierz($"api/Api/Rejestry_UsunJednostkeBanku/{id}/1"));
-            Assert.Equal(0, Ile("select count(*) from REJESTRY_JEDNOSTKA_ZESPOL where id=@p0", long.Parse(id)));
-            Assert.Equal(0, Ile("select count(*) from REJESTRY_UZYT_JEDNOSTKI where sid=@p0", sid));
+            Assert.Equal(0, _app.Ile("select count(*) from REJESTRY_JEDNOSTKA_ZESPOL where id=@p0", long.Parse(id)));
+            Assert.Equal(0, _app.Ile("select count(*) from REJESTRY_UZYT_JEDNOSTKI where sid=@p0", sid));
         }
 
         [Fact]
@@ -87,9 +86,9 @@ namespace DaldeZo.Tests
             string id = (string)w["wynik1"];
             // ponowny zapis tego samego SID poprawia wiersz, nie dodaje drugiego
             Assert.Equal(id, (string)ZapiszPracownika(k, sid, "2", jedn)["wynik1"]);
-            Assert.Equal(1, Ile("select count(*) from REJESTRY_UZYTKOWNICY where sid=@p0", sid));
-            Assert.Equal(2, Ile("select id_rola from REJESTRY_UZYTKOWNICY where id=@p0", long.Parse(id)));
-            Assert.Equal(1, Ile("select count(*) from REJESTRY_UZYT_JEDNOSTKI where sid=@p0 and id_jednostki=@p1", sid, long.Parse(jedn)));
+            Assert.Equal(1, _app.Ile("select count(*) from REJESTRY_UZYTKOWNICY where sid=@p0", sid));
+            Assert.Equal(2, _app.Ile("select id_rola from REJESTRY_UZYTKOWNICY where id=@p0", long.Parse(id)));
+            Assert.Equal(1, _app.Ile("select count(*) from REJESTRY_UZYT_JEDNOSTKI where sid=@p0 and id_jednostki=@p1", sid, long.Parse(jedn)));
 
             var p = k.Pobierz("api/Api/Rejestry_Pracownicy/1").Single(x => (string)x["id"] == sid);
             Assert.Equal("Prac " + sid, (string)p["text"]);
@@ -100,9 +99,9 @@ namespace DaldeZo.Tests
 
             _app.Sql("insert into REJESTRY_KIEROWNICY (ID_PRACOWNIKA, ID_JEDNOSTKIZESPOLU) values (@p0, @p1)", long.Parse(id), long.Parse(jedn));
             Ok(k.Pobierz($"api/Api/Rejestry_UsunKierownikaZJednostki/{sid}/{jedn}/1"));
-            Assert.Equal(0, Ile("select count(*) from REJESTRY_KIEROWNICY where ID_PRACOWNIKA=@p0", long.Parse(id)));
+            Assert.Equal(0, _app.Ile("select count(*) from REJESTRY_KIEROWNICY where ID_PRACOWNIKA=@p0", long.Parse(id)));
             Ok(k.Pobierz($"api/Api/Rejestry_UsunPracownika/{sid}/1"));
-            Assert.Equal(0, Ile("select count(*) from REJESTRY_UZYTKOWNICY where sid=@p0", sid));
+            Assert.Equal(0, _app.Ile("select count(*) from REJESTRY_UZYTKOWNICY where sid=@p0", sid));
             k.Pobierz($"api/Api/Rejestry_UsunJednostkeBanku/{jedn}/1");
         }
 
@@ -117,7 +116,7 @@ namespace DaldeZo.Tests
             Ok(w);
             string id = (string)w["wynik1"];
             Assert.Equal(kod, _app.Sql("select kod_produktu from REJESTRY_TYPYKREDYTOW where id=@p0", long.Parse(id)));
-            Assert.Equal(5, Ile($"select gen_id(GEN_REJ_{kod}, 0) from rdb$database"));
+            Assert.Equal(5, _app.Ile($"select gen_id(GEN_REJ_{kod}, 0) from rdb$database"));
             var t = k.Pobierz("api/Api/Rejestry_TypyKredytow/1").Single(x => (string)x["id"] == id);
             Assert.Equal("Typ " + kod, (string)t["text"]);
             Assert.Equal(kod, (string)t["kodProduktu"]);
@@ -128,11 +127,11 @@ namespace DaldeZo.Tests
             // kod, który nie może być nazwą generatora, jest odrzucany i nic nie zostaje
             string zly = "K-" + kod.Substring(2);
             Assert.Equal("!", (string)DodajTyp(k, zly, 0)["odpowiedz"]);
-            Assert.Equal(0, Ile("select count(*) from REJESTRY_TYPYKREDYTOW where kod_produktu=@p0", zly));
+            Assert.Equal(0, _app.Ile("select count(*) from REJESTRY_TYPYKREDYTOW where kod_produktu=@p0", zly));
 
             Ok(k.Pobierz($"api/Api/Rejestry_UsunTypWniosku/{id}/1"));
-            Assert.Equal(0, Ile("select count(*) from REJESTRY_TYPYKREDYTOW where id=@p0", long.Parse(id)));
-            Assert.Equal(0, Ile("select count(*) from rdb$generators where rdb$generator_name=@p0", "GEN_REJ_" + kod));
+            Assert.Equal(0, _app.Ile("select count(*) from REJESTRY_TYPYKREDYTOW where id=@p0", long.Parse(id)));
+            Assert.Equal(0, _app.Ile("select count(*) from rdb$generators where rdb$generator_name=@p0", "GEN_REJ_" + kod));
             _app.Sql("delete from REJESTRY_STATUSY_ZAWARCIA where id in (@p0, @p1)", s, s + 1);
         }
 
@@ -150,13 +149,13 @@ namespace DaldeZo.Tests
             long id = long.Parse((string)w["wynik1"]);
             Assert.Equal(numer, (string)w["wynik2"]);
             Assert.Equal(numer, _app.Sql("select nadany_numer from REJESTRY_KREDYTY where id=@p0 and klient=@p1", id, klient));
-            Assert.Equal(1, Ile("select count(*) from REJESTRY_UZYTKOWNICY where sid=@p0", sid));
+            Assert.Equal(1, _app.Ile("select count(*) from REJESTRY_UZYTKOWNICY where sid=@p0", sid));
 
             Ok(ZapiszWniosek(k, id, typ, kod, jedn, sid, status, klient, 99.5));
             Assert.Equal(99.5m, _app.Sql("select kwota from REJESTRY_KREDYTY where id=@p0", id));
             // data, której nie ma w kalendarzu, jest odrzucana
             Assert.Equal("!", (string)ZapiszWniosek(k, -1, typ, kod, jedn, sid, status, klient, 1, "31.02.2024")["odpowiedz"]);
-            Assert.Equal(1, Ile("select count(*) from REJESTRY_KREDYTY where klient=@p0", klient));
+            Assert.Equal(1, _app.Ile("select count(*) from REJESTRY_KREDYTY where klient=@p0", klient));
 
             var lista = k.Wyslij("api/Api/Rejestry_PobierzWnioski", new { DataZalozeniaOdS = dzis, DataZalozeniaDoS = dzis, DataUmowyOdS = "", DataUmowyDoS = "" });
             Assert.Equal($"Data założenia >= {dzis} i Data założenia <= {dzis}", (string)lista["opisFiltru"]);
@@ -172,7 +171,7 @@ namespace DaldeZo.Tests
             Assert.True((bool)x["archiwizacja"]);
 
             Ok(k.Pobierz($"api/Api/Rejestry_UsunWniosek/{id}/1"));
-            Assert.Equal(0, Ile("select count(*) from REJESTRY_KREDYTY where id=@p0", id));
+            Assert.Equal(0, _app.Ile("select count(*) from REJESTRY_KREDYTY where id=@p0", id));
             k.Pobierz($"api/Api/Rejestry_UsunTypWniosku/{typ}/1");
             k.Pobierz($"api/Api/Rejestry_UsunJednostkeBanku/{jedn}/1");
             k.Pobierz($"api/Api/Rejestry_UsunPracownika/{sid}/1");
@@ -233,11 +232,11 @@ namespace DaldeZo.Tests
             var typy = k.Pobierz("api/Api/Rejestry_TypyKredytow/1");
             Assert.Equal(101, (long)typy.Single(t => (string)t["id"] == typA)["ostatniID"]);
             Assert.Equal(1, (long)typy.Single(t => (string)t["id"] == typB)["ostatniID"]);
-            Assert.Equal(4, Ile("select count(*) from REJESTRY_KREDYTY where klient=@p0", klient));
+            Assert.Equal(4, _app.Ile("select count(*) from REJESTRY_KREDYTY where klient=@p0", klient));
 
             // usunięcie typu usuwa też jego wnioski
             foreach (var typ in new[] { typA, typB }) Ok(k.Pobierz($"api/Api/Rejestry_UsunTypWniosku/{typ}/1"));
-            Assert.Equal(0, Ile("select count(*) from REJESTRY_KREDYTY where klient=@p0", klient));
+            Assert.Equal(0, _app.Ile("select count(*) from REJESTRY_KREDYTY where klient=@p0", klient));
             k.Pobierz($"api/Api/Rejestry_UsunJednostkeBanku/{jedn}/1");
             k.Pobierz($"api/Api/Rejestry_UsunPracownika/{sid}/1");
             _app.Sql("delete from REJESTRY_STATUSY_ZAWARCIA where id=@p0", long.Parse(status));
@@ -252,15 +251,15 @@ namespace DaldeZo.Tests
             // typ bez generatora i kod, który nie jest nazwą generatora
             foreach (var kod in new[] { Kod("KN"), "K-1" })
                 Assert.Equal("!", (string)ZapiszWniosek(k, -1, "1", kod, "1", sid, "1", klient, 1)["odpowiedz"]);
-            Assert.Equal(0, Ile("select count(*) from REJESTRY_KREDYTY where klient=@p0", klient));
-            Assert.Equal(0, Ile("select count(*) from REJESTRY_UZYTKOWNICY where sid=@p0", sid));
+            Assert.Equal(0, _app.Ile("select count(*) from REJESTRY_KREDYTY where klient=@p0", klient));
+            Assert.Equal(0, _app.Ile("select count(*) from REJESTRY_UZYTKOWNICY where sid=@p0", sid));
 
             // nieznany typ usuwa się bez błędu; typ z kodem spoza nazw generatorów zostaje w całości
             Ok(k.Pobierz("api/Api/Rejestry_UsunTypWniosku/-7/1"));
             long id = Convert.ToInt64(_app.Sql("insert into REJESTRY_TYPYKREDYTOW (NAZWA, KOD_PRODUKTU) values (@p0, 'K-1') returning id", klient));
             _app.Sql("insert into REJESTRY_KREDYTY (ID_TYPYKREDYTOW, DATAZALOZENIA, KLIENT, MODULO, KWOTA, ARCHIWIZACJA) values (@p0, current_date, @p1, -1, 1, '0')", id, klient);
             Assert.Equal("!", (string)k.Pobierz($"api/Api/Rejestry_UsunTypWniosku/{id}/1")["odpowiedz"]);
-            Assert.Equal(1, Ile("select count(*) from REJESTRY_KREDYTY where klient=@p0", klient));
+            Assert.Equal(1, _app.Ile("select count(*) from REJESTRY_KREDYTY where klient=@p0", klient));
             _app.Sql("delete from REJESTRY_KREDYTY where klient=@p0", klient);
             _app.Sql("delete from REJESTRY_TYPYKREDYTOW where id=@p0", id);
         }

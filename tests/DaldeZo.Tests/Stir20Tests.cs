@@ -33,7 +33,6 @@ namespace DaldeZo.Tests
         });
 
         private object Blok(string kolumna, string id) => _app.Sql($"select {kolumna} from stir20_blokady where id=@p0", long.Parse(id));
-        private int Ile(string tabela, string warunek, object wartosc) => Convert.ToInt32(_app.Sql($"select count(*) from {tabela} where {warunek}=@p0", wartosc));
 
         [Fact]
         public void BlokadaKlientaZOrganemEgzekucyjnymZapisOdczytIUsuwanie()
@@ -68,13 +67,13 @@ namespace DaldeZo.Tests
             Assert.Equal(2, k.Pobierz($"{Api}DajListeKontBlokady/{id}/1").Count());
 
             Assert.Equal("OK", (string)k.Wyslij(Api + "UsunBlokade", id)["odpowiedz"]);
-            Assert.Equal(0, Ile("stir20_blokady", "id", long.Parse(id)));
-            Assert.Equal(0, Ile("stir20_konta", "id_naglowka", long.Parse(id)));
+            Assert.Equal(0, _app.Ile("select count(*) from stir20_blokady where id=@p0", long.Parse(id)));
+            Assert.Equal(0, _app.Ile("select count(*) from stir20_konta where id_naglowka=@p0", long.Parse(id)));
 
             string id2 = (string)k.Wyslij(Api + "ZapiszBlokadeKlienta", Blokada("-1", nag, "61109010140000071219812874"))["wynik1"];
             Assert.Equal("OK", (string)k.Wyslij(Api + "UsunKlientaBlokady", nag.ToString())["odpowiedz"]);
-            Assert.Equal(0, Ile("stir20_naglowki", "id", nag));
-            Assert.Equal(0, Ile("stir20_konta", "id_naglowka", long.Parse(id2)));
+            Assert.Equal(0, _app.Ile("select count(*) from stir20_naglowki where id=@p0", nag));
+            Assert.Equal(0, _app.Ile("select count(*) from stir20_konta where id_naglowka=@p0", long.Parse(id2)));
             Assert.Empty(k.Pobierz($"{Api}DajListeBlokad/{nag}/1"));
 
             w = k.Wyslij(Api + "ImportujKlientaBlokady", "123456");
@@ -87,7 +86,7 @@ namespace DaldeZo.Tests
         private string Zadanie(JToken w)
         {
             Assert.Equal("OK", (string)w["odpowiedz"]);
-            return (string)_app.Sql("select typzadania||'|'||coalesce(itmp1||'','')||'|'||coalesce(stmp1,'')||'|'||opiszadania from wyciagi_zadania where id=@p0", long.Parse((string)w["wynik1"]));
+            return _app.Pole(long.Parse((string)w["wynik1"]), "typzadania||'|'||coalesce(itmp1||'','')||'|'||coalesce(stmp1,'')||'|'||opiszadania");
         }
 
         [Fact]
@@ -118,7 +117,7 @@ namespace DaldeZo.Tests
             Assert.Equal(99.99m, Blok("kwota", id));
             Assert.Equal(new DateTime(1900, 1, 1), Blok("data_rej", id));
             Assert.Equal("ADMIN", Blok("ktowpisal", id));
-            Assert.Equal(0, Ile("stir20_konta", "id_naglowka", long.Parse(id)));
+            Assert.Equal(0, _app.Ile("select count(*) from stir20_konta where id_naglowka=@p0", long.Parse(id)));
 
             // a fractional Procent_lub_kwota and a too long account both refuse the whole blockade
             b["Id"] = "-1";
@@ -126,7 +125,7 @@ namespace DaldeZo.Tests
             Assert.Equal("!", (string)k.Wyslij(Api + "ZapiszBlokadeKlienta", b)["odpowiedz"]);
             b = Blokada("-1", nag, new string('1', 60));
             Assert.Equal("!", (string)k.Wyslij(Api + "ZapiszBlokadeKlienta", b)["odpowiedz"]);
-            Assert.Equal(1, Ile("stir20_blokady", "id_naglowka", nag));
+            Assert.Equal(1, _app.Ile("select count(*) from stir20_blokady where id_naglowka=@p0", nag));
         }
 
         [Fact]

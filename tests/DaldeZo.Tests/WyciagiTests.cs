@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Net.Http;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -12,9 +11,6 @@ namespace DaldeZo.Tests
     {
         private readonly Aplikacja _app;
         public WyciagiTests(Aplikacja app) { _app = app; }
-
-        private static long _id = DateTime.Now.Ticks % 800000000 + 1300000000;
-        private static long NoweId() => Interlocked.Increment(ref _id);
 
         private const string Nrb = "12 1020 3040 5060 7080 9000 1234";
 
@@ -28,8 +24,6 @@ namespace DaldeZo.Tests
 
         // Parent (fetch) task of the statement task written for the account description opis.
         private long Nadrzedne(string opis) => Convert.ToInt64(_app.Sql("select id from wyciagi_zadania where stmp3=@p0", opis));
-
-        private object Zadanie(string kolumny, long id) => _app.Sql("select " + kolumny + " from wyciagi_zadania where id=@p0", id);
 
         private long NoweZadanie(int status, string opis, object nadrzedne) => Convert.ToInt64(_app.Sql(
             "insert into wyciagi_zadania (typzadania, status, opis, sprawdzidzadanianadrzednego, ktowpisal) values (17, @p0, @p1, @p2, 'ADMIN') returning id",
@@ -46,16 +40,16 @@ namespace DaldeZo.Tests
             Assert.Equal("OK", (string)odp["odpowiedz"]);
             long id = long.Parse((string)odp["wynik1"]), nadrz = Nadrzedne(opis);
             Assert.Equal($"2|{nadrz}|123456|2018-03-15|2018-04-14|M|I|1|555|77|2|PLN|ADMIN|0",
-                Zadanie("typzadania||'|'||idzadanianadrzednego||'|'||itmp1||'|'||dtmp1||'|'||dtmp2||'|'||stmp||'|'||itmp2||'|'||stmp1||'|'||itmp3||'|'||itmp4||'|'||stmp2||'|'||ktowpisal||'|'||stmp5", nadrz));
-            Assert.Equal("Pobierz operacje za miesiąc 3.2018 (15.03.2018-14.04.2018)", Zadanie("opis", nadrz));
-            Assert.Equal("Dla konta " + Nrb + " pobierz operacje za miesiąc 3.2018", Zadanie("opiszadania", nadrz));
+                _app.Pole(nadrz, "typzadania||'|'||idzadanianadrzednego||'|'||itmp1||'|'||dtmp1||'|'||dtmp2||'|'||stmp||'|'||itmp2||'|'||stmp1||'|'||itmp3||'|'||itmp4||'|'||stmp2||'|'||ktowpisal||'|'||stmp5"));
+            Assert.Equal("Pobierz operacje za miesiąc 3.2018 (15.03.2018-14.04.2018)", _app.Pole(nadrz, "opis"));
+            Assert.Equal("Dla konta " + Nrb + " pobierz operacje za miesiąc 3.2018", _app.Pole(nadrz, "opiszadania"));
             Assert.Equal($"17|Czekam na uruchomienie zadania|ADMIN|{nadrz}|1|1|0|0",
-                Zadanie("typzadania||'|'||opis||'|'||ktowpisal||'|'||sprawdzidzadanianadrzednego||'|'||itmp1||'|'||itmp2||'|'||itmp3||'|'||status", id));
-            Assert.Equal("Dla konta " + Nrb + " wygeneruj wyciąg za miesiąc 3.2018", Zadanie("opiszadania", id));
+                _app.Pole(id, "typzadania||'|'||opis||'|'||ktowpisal||'|'||sprawdzidzadanianadrzednego||'|'||itmp1||'|'||itmp2||'|'||itmp3||'|'||status"));
+            Assert.Equal("Dla konta " + Nrb + " wygeneruj wyciąg za miesiąc 3.2018", _app.Pole(id, "opiszadania"));
             Assert.Equal("Czekaj", (string)Generacja(klient, id)["odpowiedz"]);
 
             // What the task service writes when the statement is ready.
-            long wyciag = NoweId(), plik = NoweId();
+            long wyciag = Aplikacja.NoweId(), plik = Aplikacja.NoweId();
             _app.Sql("insert into wyciagi_wyciagi (id, idzadania, idzadanianadrzednego) values (@p0, @p1, @p1)", wyciag, nadrz);
             _app.Sql("insert into wyciagi_wygenerowane (id, idzadaniawyciagow, nazwa, plik, datageneracji) values (@p0, @p1, 'Wyciąg', @p2, current_timestamp)", plik, wyciag, opis + ".pdf");
             _app.Sql("update wyciagi_zadania set status=100, opis='Zakończone' where id=@p0", id);
@@ -81,7 +75,7 @@ namespace DaldeZo.Tests
             Assert.Equal("!", (string)bezPliku["odpowiedz"]);
             Assert.Equal("Błąd pobrania operacji", (string)bezPliku["wynik1"]);
 
-            foreach (long id in new[] { NoweZadanie(50, "W trakcie", nadrz), -NoweId() })
+            foreach (long id in new[] { NoweZadanie(50, "W trakcie", nadrz), -Aplikacja.NoweId() })
             {
                 var czekaj = Generacja(klient, id);
                 Assert.Equal("Czekaj", (string)czekaj["odpowiedz"]);
@@ -103,10 +97,10 @@ namespace DaldeZo.Tests
             {
                 string opis = Aplikacja.Unikalny("W");
                 long id = long.Parse((string)Wygeneruj(klient, typ, opis)["wynik1"]), nadrz = Nadrzedne(opis);
-                Assert.Equal(daty, Zadanie("dtmp1||'|'||dtmp2||'|'||itmp2||'|'||stmp5", nadrz));
-                Assert.Equal(opisZadania, Zadanie("opis", nadrz));
-                Assert.Equal("Dla konta " + Nrb + " " + opisWyciagu, Zadanie("opiszadania", id));
-                Assert.Equal(daty.Split('|')[3], Zadanie("itmp3", id).ToString());
+                Assert.Equal(daty, _app.Pole(nadrz, "dtmp1||'|'||dtmp2||'|'||itmp2||'|'||stmp5"));
+                Assert.Equal(opisZadania, _app.Pole(nadrz, "opis"));
+                Assert.Equal("Dla konta " + Nrb + " " + opisWyciagu, _app.Pole(id, "opiszadania"));
+                Assert.Equal(daty.Split('|')[3], _app.Pole(id, "itmp3"));
             }
         }
 
@@ -114,14 +108,14 @@ namespace DaldeZo.Tests
         public void WygenerowaneWyciagiListyIOdczytanie()
         {
             var klient = _app.Zaloguj();
-            long idKlienta = NoweId(), zadanie, wyciag = NoweId(), email = NoweId();
+            long idKlienta = Aplikacja.NoweId(), zadanie, wyciag = Aplikacja.NoweId(), email = Aplikacja.NoweId();
             string nazwa = Aplikacja.Unikalny("Klient ");
             _app.Sql("insert into wyciagi_klienci (id, modulo, pelnanazwa) values (@p0, @p1, @p2)", idKlienta, idKlienta.ToString(), nazwa);
             zadanie = Convert.ToInt64(_app.Sql("insert into wyciagi_zadania (typzadania, opis, ktowpisal) values (2, 'x', 'ADMIN') returning id"));
             _app.Sql("insert into wyciagi_wyciagi (id, idzadania, idzadanianadrzednego) values (@p0, @p1, @p1)", wyciag, zadanie);
             _app.Sql("insert into email (id, wyslany, datawyslania, adresodbiorcy, bladwysylki) values (@p0, 1, '2018-03-16 08:05:00', 'a@bank.pl', 0)", email);
             // A and B ordinary (B without account: a collective statement), C sent by e-mail, D empty.
-            long[] id = { NoweId(), NoweId(), NoweId(), NoweId() };
+            long[] id = { Aplikacja.NoweId(), Aplikacja.NoweId(), Aplikacja.NoweId(), Aplikacja.NoweId() };
             for (int i = 0; i < 4; i++)
                 _app.Sql("insert into wyciagi_wygenerowane (id, idzadaniawyciagow, idklienta, nrb, nazwa, plik, datageneracji, email, idemail, pusty) " +
                     "values (@p0, @p1, @p2, @p3, 'Wyciąg', @p4, '2018-03-15 10:20:30', @p5, @p6, @p7)",
@@ -153,14 +147,14 @@ namespace DaldeZo.Tests
         public void PracownikWidziWyciagiSwoichJednostekISwoichZadan()
         {
             string login = Aplikacja.Unikalny("U");
-            int jedn = 20000 + (int)(NoweId() % 10000);
+            int jedn = 20000 + (int)(Aplikacja.NoweId() % 10000);
             _app.Sql("insert into uzytkownicy (login, imie, nazwisko, haslo, jednostkibanku, ks) values (@p0, 'Ewa', 'Lis', 'SGFzbG8x', @p1, 1)", login, jedn.ToString());
             var klient = _app.Zaloguj(login, "Haslo1");
-            long[] id = { NoweId(), NoweId(), NoweId() };
+            long[] id = { Aplikacja.NoweId(), Aplikacja.NoweId(), Aplikacja.NoweId() };
             var (kto, jednostka) = (new[] { "ADMIN", "ADMIN", login }, new[] { jedn, jedn + 1, jedn + 1 });
             for (int i = 0; i < 3; i++)
             {
-                long zadanie = Convert.ToInt64(_app.Sql("insert into wyciagi_zadania (typzadania, opis, ktowpisal) values (2, 'x', @p0) returning id", kto[i])), w = NoweId();
+                long zadanie = Convert.ToInt64(_app.Sql("insert into wyciagi_zadania (typzadania, opis, ktowpisal) values (2, 'x', @p0) returning id", kto[i])), w = Aplikacja.NoweId();
                 _app.Sql("insert into wyciagi_wyciagi (id, idzadania) values (@p0, @p1)", w, zadanie);
                 _app.Sql("insert into wyciagi_wygenerowane (id, idzadaniawyciagow, jednostkabanku, nrb) values (@p0, @p1, @p2, '1')", id[i], w, jednostka[i]);
             }
@@ -173,8 +167,8 @@ namespace DaldeZo.Tests
         public void PonownaWysylkaEmailiWyciagow()
         {
             var klient = _app.Zaloguj();
-            long[] email = { NoweId(), NoweId(), NoweId(), NoweId() };
-            long w0 = NoweId(), w1 = NoweId();
+            long[] email = { Aplikacja.NoweId(), Aplikacja.NoweId(), Aplikacja.NoweId(), Aplikacja.NoweId() };
+            long w0 = Aplikacja.NoweId(), w1 = Aplikacja.NoweId();
             foreach (long e in email)
                 _app.Sql("insert into email (id, wyslany, datawyslania, adresodbiorcy, opisbledu, bladwysylki) values (@p0, 1, current_timestamp, 'stary@bank.pl', 'Brak skrzynki', 1)", e);
             _app.Sql("insert into wyciagi_wygenerowane (id, idemail, email) values (@p0, @p1, 1)", w0, email[0]);

@@ -8,10 +8,6 @@ namespace DaldeZo.Tests
 {
     static class Zadania
     {
-        /// <summary>One column of a WYCIAGI_ZADANIA row, as text.</summary>
-        public static string Pole(this Aplikacja app, object id, string kolumna) =>
-            app.Sql($"select {kolumna} from wyciagi_zadania where id=@p0", id)?.ToString();
-
         /// <summary>A task row as the task service leaves it.</summary>
         public static long Zadanie(this Aplikacja app, int status, string opis, long wynik, object nadrzedne = null) =>
             Convert.ToInt64(app.Sql("insert into wyciagi_zadania (typzadania,status,opis,itmp2,itmp4,idzadanianadrzednego) values (1005,@p0,@p1,@p2,@p2,@p3) returning id", status, opis, wynik, nadrzedne ?? DBNull.Value));
