@@ -10,14 +10,19 @@ if ! command -v isql-fb >/dev/null || [ ! -x /usr/sbin/fbguard ]; then
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq firebird3.0-server firebird3.0-utils >/dev/null
 fi
 
-if ! pgrep -x firebird >/dev/null; then
+odpowiada() { (exec 3<>/dev/tcp/127.0.0.1/3050) 2>/dev/null; }
+if ! odpowiada; then
+    # A server left from an ended session may still be shutting down: let it end before starting anew.
+    pkill -x fbguard || true
+    pkill -x firebird || true
+    for _ in $(seq 1 20); do pgrep -x firebird >/dev/null || pgrep -x fbguard >/dev/null || break; sleep 1; done
+    pkill -9 -x fbguard || true
+    pkill -9 -x firebird || true
     mkdir -p /run/firebird3.0
     chown firebird:firebird /run/firebird3.0
     su -s /bin/sh firebird -c "/usr/sbin/fbguard -daemon"
-    for _ in $(seq 1 30); do
-        (exec 3<>/dev/tcp/127.0.0.1/3050) 2>/dev/null && break
-        sleep 1
-    done
+    for _ in $(seq 1 30); do odpowiada && break; sleep 1; done
+    odpowiada || { echo "Firebird does not answer on localhost:3050" >&2; exit 1; }
 fi
 
 # The connection strings of appsettings.json: "database=localhost:PATH;user=U;password=P;..."
