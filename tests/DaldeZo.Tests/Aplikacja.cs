@@ -27,6 +27,7 @@ namespace DaldeZo.Tests
 
         public Aplikacja()
         {
+            Directory.SetCurrentDirectory(KatalogSrc); // as the README starts it, from src/: the day's log goes to src/Logs
             Serwer = new TestServer(WebHost.CreateDefaultBuilder().UseContentRoot(KatalogSrc).UseStartup<Startup>());
             var ustawienia = JObject.Parse(File.ReadAllText(Path.Combine(KatalogSrc, "appsettings.json")));
             PolaczenieFB = (string)ustawienia["PolaczenieFB"];
