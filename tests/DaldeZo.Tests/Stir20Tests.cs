@@ -153,7 +153,7 @@ namespace DaldeZo.Tests
             finally
             {
                 if (bylo != "") k.Wyslij(Api + "ZapiszParametryGeneracjiBlokadStir", stare);
-                _app.Sql("delete from parametry where nazwa starting 'ParBlokSTIR20_' and position(nazwa||',' in @p0)=0", bylo + ",");
+                _app.Sql("delete from parametry where nazwa starting 'ParBlokSTIR20_' and position(nazwa||',' in cast(@p0 as varchar(8191)))=0", bylo + ",");
             }
 
             long id = long.Parse(Aplikacja.Unikalny(""));
