@@ -235,9 +235,10 @@ namespace DaldeZo.Controllers
             {
                 FbConnection FDB = new FbConnection(PolaczenieFB);
                 FDB.Open();
+                FbTransaction transakcja = FDB.BeginTransaction(); //zadanie pobrania i zadanie generacji zapisują się razem albo wcale
                 try
                 {
-                    FbCommand zap = new FbCommand("insert into Wyciagi_Zadania (TypZadania, iTmp1, dTmp1, dTmp2, stmp, itmp2, stmp1,itmp3,itmp4,Opis,stmp2,stmp3,OpisZadania,KtoWpisal,stmp5) values (2,@itmp1,@dtmp1,@dtmp2,cast(@stmp as varchar(100) character set UTF8),@itmp2,@stmp1,@itmp3,@itmp4,cast(@opis as varchar(500) character set UTF8) ,@stmp2,cast(@stmp3 as varchar(100) character set UTF8) ,cast(@OpisZadania as varchar(500) character set UTF8),cast(@KtoWpisal as varchar(50) character set utf8) ,@stmp5) returning id", FDB);
+                    FbCommand zap = new FbCommand("insert into Wyciagi_Zadania (TypZadania, iTmp1, dTmp1, dTmp2, stmp, itmp2, stmp1,itmp3,itmp4,Opis,stmp2,stmp3,OpisZadania,KtoWpisal,stmp5) values (2,@itmp1,@dtmp1,@dtmp2,cast(@stmp as varchar(100) character set UTF8),@itmp2,@stmp1,@itmp3,@itmp4,cast(@opis as varchar(500) character set UTF8) ,@stmp2,cast(@stmp3 as varchar(100) character set UTF8) ,cast(@OpisZadania as varchar(500) character set UTF8),cast(@KtoWpisal as varchar(50) character set utf8) ,@stmp5) returning id", FDB, transakcja);
                     zap.Parameters.Add("@itmp1", FbDbType.Integer).Value = ID;
                     zap.Parameters.Add("@dtmp1", FbDbType.Date).Value = dataOd;
                     zap.Parameters.Add("@dtmp2", FbDbType.Date).Value = dataDo;
@@ -264,7 +265,7 @@ namespace DaldeZo.Controllers
 
                     // The first task points to itself as its parent, so it acts as the head of the
                     // group the follow-up task refers to.
-                    FbCommand ZapIDnadrz = new FbCommand("update wyciagi_zadania set IDZadaniaNadrzednego=@id where ID=@id", FDB);
+                    FbCommand ZapIDnadrz = new FbCommand("update wyciagi_zadania set IDZadaniaNadrzednego=@id where ID=@id", FDB, transakcja);
                     ZapIDnadrz.Parameters.Add("@id", FbDbType.Integer).Value = iDNadrzednego;
                     ZapIDnadrz.ExecuteNonQuery();
 
@@ -296,7 +297,7 @@ namespace DaldeZo.Controllers
                     // The type 17 task is linked to the type 2 task through
                     // SPRAWDZIDZADANIANADRZEDNEGO, so it must be inserted after the parent id is
                     // known.
-                    FbCommand zap2 = new FbCommand("insert into Wyciagi_Zadania (TypZadania,Opis,OpisZadania,KtoWpisal, SPRAWDZIDZADANIANADRZEDNEGO,itmp1,itmp2,itmp3) values ( 17,@opis,cast(@opiszadania as varchar(500) character set UTF8),cast(@KtoWpisal as varchar(50) character set utf8),@SPRAWDZIDZADANIANADRZEDNEGO,@itmp1,@itmp2,@itmp3) returning id", FDB);
+                    FbCommand zap2 = new FbCommand("insert into Wyciagi_Zadania (TypZadania,Opis,OpisZadania,KtoWpisal, SPRAWDZIDZADANIANADRZEDNEGO,itmp1,itmp2,itmp3) values ( 17,@opis,cast(@opiszadania as varchar(500) character set UTF8),cast(@KtoWpisal as varchar(50) character set utf8),@SPRAWDZIDZADANIANADRZEDNEGO,@itmp1,@itmp2,@itmp3) returning id", FDB, transakcja);
                     zap2.Parameters.Add("@itmp2", FbDbType.SmallInt).Value = dane.WyslijEmail;
                     zap2.Parameters.Add("@SPRAWDZIDZADANIANADRZEDNEGO", FbDbType.Integer).Value = iDNadrzednego;
                     zap2.Parameters.Add("@itmp1", FbDbType.SmallInt).Value = period;
@@ -308,6 +309,7 @@ namespace DaldeZo.Controllers
                     var p3 = new FbParameter("id", FbDbType.Integer) { Direction = ParameterDirection.Output };
                     zap2.Parameters.Add(p3);
                     zap2.ExecuteNonQuery();
+                    transakcja.Commit();
                     odp.Odpowiedz = "OK";
                     // The caller receives the id of the follow-up task, not of the parent fetch
                     // task.
@@ -318,8 +320,8 @@ namespace DaldeZo.Controllers
                 }
                 finally
                 {
-                    // The connection is closed even when an insert fails; the outer catch then
-                    // turns the exception into a "!" reply.
+                    // The connection is closed even when an insert fails, which rolls back both tasks;
+                    // the outer catch then turns the exception into a "!" reply.
                     FDB.Close();
                 }
             }

@@ -368,7 +368,7 @@ namespace DaldeZo.Controllers
                     }
                 }
 
-                FbConnection connection = new FbConnection(PolaczenieFB);
+                using FbConnection connection = new FbConnection(PolaczenieFB);
                 connection.Open();
 
 
@@ -496,7 +496,7 @@ namespace DaldeZo.Controllers
 
             try
             {
-                FbConnection connection = new FbConnection(PolaczenieFB);
+                using FbConnection connection = new FbConnection(PolaczenieFB);
                 connection.Open();
 
                 if (!dane.Id.Equals("-1"))

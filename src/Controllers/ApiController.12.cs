@@ -26,7 +26,7 @@ namespace DaldeZo.Controllers
             WynikZapisania d = new WynikZapisania() { Odpowiedz = "OK", Wynik1="",Wynik2=""};
             try
             {
-                FbConnection m = new FbConnection(PolaczenieFB);
+                using FbConnection m = new FbConnection(PolaczenieFB);
                 m.Open();
                 if (!dane.Id.Equals("-1"))
                 {
@@ -71,7 +71,7 @@ namespace DaldeZo.Controllers
             WynikZapisania d = new WynikZapisania() { Odpowiedz = "OK", Wynik1 = "", Wynik2 = "" };
             try
             {
-                FbConnection m = new FbConnection(PolaczenieFB);
+                using FbConnection m = new FbConnection(PolaczenieFB);
                 m.Open();
                 FbCommand polecenie = new FbCommand("delete from konta_grupyn where id=@id", m);
                 FirebirdSql.Data.FirebirdClient.FbParameter par2 = polecenie.Parameters.Add("@id", FbDbType.Integer);
@@ -101,7 +101,7 @@ namespace DaldeZo.Controllers
             WynikZapisania d = new WynikZapisania() { Odpowiedz = "OK", Wynik1 = "", Wynik2 = "" };
             try
             {
-                FbConnection m = new FbConnection(PolaczenieFB);
+                using FbConnection m = new FbConnection(PolaczenieFB);
                 m.Open();
                 FbCommand polecenie = new FbCommand("delete from konta_grupyd where id=@id", m);
                 FirebirdSql.Data.FirebirdClient.FbParameter par2 = polecenie.Parameters.Add("@id", FbDbType.Integer);
@@ -132,7 +132,7 @@ namespace DaldeZo.Controllers
             WynikZapisania d = new WynikZapisania() { Odpowiedz = "OK", Wynik1 = "", Wynik2 = "" };
             try
             {
-                FbConnection m = new FbConnection(PolaczenieFB);
+                using FbConnection m = new FbConnection(PolaczenieFB);
                 m.Open();
                 FbCommand polecenie = new FbCommand("update wyciagi_klienci set HasloPDF=cast(@haslo as varchar(50) character set UTF8)  where id=@id", m);
                 FirebirdSql.Data.FirebirdClient.FbParameter par1 = polecenie.Parameters.Add("@haslo", FbDbType.VarChar);
@@ -145,7 +145,8 @@ namespace DaldeZo.Controllers
             catch (Exception x)
             {
                 _log.LogInformation(x.ToString());
-                return null;
+                d.Odpowiedz = "!";
+                d.Wynik1 = x.Message;
             }
             return d;
 
@@ -155,7 +156,7 @@ namespace DaldeZo.Controllers
         public IActionResult WyczyscRecznaZmiane([FromBody] KlientWyciagow klient)
         {
           
-                FbConnection m = new FbConnection(PolaczenieFB);
+                using FbConnection m = new FbConnection(PolaczenieFB);
                 m.Open();
                 FbCommand polecenie = new FbCommand("update wyciagi_klienci set RECZNIEZMIENIONANAZWAKLIENTA=0  where id=@id", m);
                 FirebirdSql.Data.FirebirdClient.FbParameter par2 = polecenie.Parameters.Add("@id", FbDbType.Integer);
@@ -433,7 +434,7 @@ namespace DaldeZo.Controllers
                         d.PadNaLokalnym = parametry[13];
                         d.PobierzHarmonogramKredytowy = parametry[14];
                         d.HarmonogramIle = parametry[15];
-                        if (parametry.Length > 16)
+                        if (parametry.Length > 17)
                         {
                             d.TylkoSMS = parametry[16].Equals("1");
                             d.ZgodaMargetingowaNaSMS = parametry[17];
@@ -443,7 +444,7 @@ namespace DaldeZo.Controllers
                             d.TylkoSMS = false;
                             d.ZgodaMargetingowaNaSMS = "";
                         }
-                        if (parametry.Length > 17)
+                        if (parametry.Length > 19)
                         {
                             d.DolaczPAD = parametry[18].Equals("1");
                             d.PadDGPEW = parametry[19].Equals("1");
@@ -453,7 +454,7 @@ namespace DaldeZo.Controllers
                             d.WeryfikujPodTyp = parametry[20].Equals("1");
                             d.PodTyp = parametry[21];
                         }
-                        if(parametry.Length>23)
+                        if(parametry.Length>24)
                         {
                             d.NosnikTA = parametry[22].Equals("1");
                             d.NosnikTZgoda = parametry[23];
@@ -552,6 +553,7 @@ namespace DaldeZo.Controllers
                 _log.LogInformation(x.ToString());
                 dd.Odpowiedz = "!";
                 dd.Wynik1 = x.ToString();
+                return null;
             }
             return d;
 

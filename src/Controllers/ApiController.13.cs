@@ -371,7 +371,7 @@ namespace DaldeZo.Controllers
         public IEnumerable<WzornikWydruku> PobierzOsobyProwadzace(string data)
         {
             List<WzornikWydruku> wzor = new List<WzornikWydruku>();
-            FbConnection tFB = new FbConnection(PolaczenieFB);
+            using FbConnection tFB = new FbConnection(PolaczenieFB);
             tFB.Open();
             // The data route segment is required by the route but is not used in the query.
             FbCommand cmd = new FbCommand("select IDKlientaWDefbank, cast(PelnaNazwa AS varchar(200) character SET UTF8) as NW from CRM_OSOBYPROWADZACE order by PelnaNazwa asc", tFB);
@@ -380,8 +380,8 @@ namespace DaldeZo.Controllers
             {
                 wzor.Add(new WzornikWydruku() { Id = ds.GetValue(0).ToString(), Text = ds.GetValue(1).ToString() });
             }
-            // The connection is closed only on the normal path. An exception in the query
-            // propagates to the framework.
+            // An exception in the query propagates to the framework; the using declaration
+            // closes the connection either way.
             tFB.Close();
             return wzor.AsEnumerable();
         }
@@ -395,7 +395,7 @@ namespace DaldeZo.Controllers
             // is stable only as long as the database returns rows in the same order, and the query
             // has no ORDER BY.
             Int32 i = 0;
-            FbConnection tFB = new FbConnection(PolaczenieFB);
+            using FbConnection tFB = new FbConnection(PolaczenieFB);
             tFB.Open();
             // DISTINCT leaves one entry per town. A null town, if present, comes through as an
             // empty string via ToString.
@@ -415,7 +415,7 @@ namespace DaldeZo.Controllers
         public IEnumerable<WzornikWydruku> PobierzFormatkiKlienta(string data)
         {
             List<WzornikWydruku> wzor = new List<WzornikWydruku>();
-            FbConnection tFB = new FbConnection(PolaczenieFB);
+            using FbConnection tFB = new FbConnection(PolaczenieFB);
             tFB.Open();
             FbCommand cmd = new FbCommand("select cast(opis AS varchar(50) character set utf8) as opis, nr from TYPFORMATKI", tFB);
             FbDataReader ds = cmd.ExecuteReader();
@@ -466,7 +466,7 @@ namespace DaldeZo.Controllers
         public IEnumerable<WzornikWydruku> PobierzJednostkiBanku(string data)
         {
             List<WzornikWydruku> wzor = new List<WzornikWydruku>();
-            FbConnection tFB = new FbConnection(PolaczenieFB);
+            using FbConnection tFB = new FbConnection(PolaczenieFB);
             tFB.Open();
             // Units numbered 0 or below are left out of the list.
             FbCommand cmd = new FbCommand("select NumerJednostki, cast(Nazwa AS varchar(100) character SET UTF8) as NW from JednostkiBanku where NumerJednostki>0", tFB);
@@ -484,7 +484,7 @@ namespace DaldeZo.Controllers
         public IEnumerable<WzornikWydruku> PobierzSzablonyKont(string data)
         {
             List<WzornikWydruku> wzor = new List<WzornikWydruku>();
-            FbConnection tFB = new FbConnection(PolaczenieFB);
+            using FbConnection tFB = new FbConnection(PolaczenieFB);
             tFB.Open();
             FbCommand cmd = new FbCommand("select id, cast(SZABLONKONTA AS varchar(50) character SET UTF8) from CRM_SZABLONYKONT order by SZABLONKONTA asc ", tFB);
             FbDataReader ds = cmd.ExecuteReader();
@@ -501,7 +501,7 @@ namespace DaldeZo.Controllers
         public IEnumerable<WzornikWydruku> PobierzWzornikiWydruku(string data)
         {
             List<WzornikWydruku> wzor = new List<WzornikWydruku>();
-            FbConnection tFB = new FbConnection(PolaczenieFB);
+            using FbConnection tFB = new FbConnection(PolaczenieFB);
             tFB.Open();
             // Only templates marked accepted with type 0 are offered.
             FbCommand cmd = new FbCommand("select id, cast(NazwaWzornika AS varchar(100) character SET UTF8) as NW from wyciagi_wzornikiN  where zaakceptowany=1 and typ=0  order by NazwaWzornika asc", tFB);
@@ -563,7 +563,7 @@ namespace DaldeZo.Controllers
                         if (kclient.Nrb.Equals(""))
                             kclient.Nrb = ds.GetString(2);
                         kclient.Waluta = ds.GetString(3);
-                        kclient.Saldo = ds.GetFloat(4);
+                        kclient.Saldo = ds.GetDouble(4);
                         kclient.Opis = ds.GetString(5);
                         // Column 6 holds the closed flag. The account counts as active only when
                         // it is exactly zero, and any other value means closed.

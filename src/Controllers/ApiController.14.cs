@@ -25,7 +25,7 @@ namespace DaldeZo.Controllers
 
             try
             {
-                _log.LogInformation("Lancuch połaczenia do FB: " + PolaczenieFB + "; READONLY=YES");
+                _log.LogInformation("Lancuch połaczenia do FB: ***; READONLY=YES");
                 FbConnection Połączenie = new FbConnection(PolaczenieFB + "; READONLY=YES");
 
                 Połączenie.Open();
@@ -208,9 +208,10 @@ from crm_klienci as a ";
                         }
 
                         string tymDataDWO;
-                        // When column 27 reads as an empty string, DataDWO is sent as an empty
-                        // string. Otherwise the date is formatted as dd.MM.yyyy, e.g. 05.03.2020.
-                        if (!Reader.GetString(27).Equals(""))
+                        // When column 27 reads as an empty string or holds the 30.12.1899 "no date",
+                        // DataDWO is sent as an empty string. Otherwise the date is formatted as
+                        // dd.MM.yyyy, e.g. 05.03.2020.
+                        if (!Reader.GetString(27).Equals("") && !Reader.GetDateTime(27).ToString("dd.MM.yyyy").Equals("30.12.1899"))
                         {
                             DateTime tymData = Reader.GetDateTime(27);
                             tymDataDWO = tymData.ToString("dd.MM.yyyy");
@@ -355,7 +356,7 @@ from crm_klienci as a ";
 
             try
             {
-                _log.LogInformation("Lancuch połaczenia do FB: " + PolaczenieFB + "; READONLY=YES");
+                _log.LogInformation("Lancuch połaczenia do FB: ***; READONLY=YES");
                 FbConnection Połączenie = new FbConnection(PolaczenieFB + "; READONLY=YES");
 
                 Połączenie.Open();
@@ -515,10 +516,12 @@ from crm_klienci as a ";
             // This connection string has no READONLY suffix, unlike the two methods above.
             FbConnection Połączenie = new FbConnection(PolaczenieFB);
 
-            Połączenie.Open();
+            try
+            {
+                Połączenie.Open();
 
-            string zapytanie;
-            zapytanie = @"Select 
+                string zapytanie;
+                zapytanie = @"Select 
 wyciagi_klienci.modulo, /* 0 */ 
 cast(wyciagi_klienci.Pelnanazwa AS varchar(500) character SET UTF8) as PN, /* 1 */ 
 wyciagi_klienci.ID, /* 2 */ 
@@ -545,71 +548,80 @@ JednostkaBanku /* 22 - Jednostki banku */
 
 from Wyciagi_Klienci ";
 
-            zapytanie += @" left join JednostkiBanku on JednostkiBanku.numerjednostki = Wyciagi_Klienci.JednostkaBanku";
+                zapytanie += @" left join JednostkiBanku on JednostkiBanku.numerjednostki = Wyciagi_Klienci.JednostkaBanku";
 
 
-            // akcja picks the filter column: "1" modulo, "2" PESEL_REGON, "3" NIP, "4" ID. "0"
-            // applies no filter and returns every statement client.
-            if (akcja.Equals("1"))
-            {
-                zapytanie += " where wyciagi_klienci.modulo=@pomoc ";
-            }
-            if (akcja.Equals("2"))
-            {
-                zapytanie += " where wyciagi_klienci.pesel_regon=@pomoc ";
-            }
-            if (akcja.Equals("3"))
-            {
-                zapytanie += " where wyciagi_klienci.nip=@pomoc ";
-            }
-            if (akcja.Equals("4"))
-            {
-                zapytanie += " where wyciagi_klienci.id=@pomoc";
-            }
-            // modulo is cast to integer so that it sorts numerically, e.g. 9 before 10, rather
-            // than as text.
-            zapytanie += "   order by cast(modulo as integer) asc";
+                // akcja picks the filter column: "1" modulo, "2" PESEL_REGON, "3" NIP, "4" ID. "0"
+                // applies no filter and returns every statement client.
+                if (akcja.Equals("1"))
+                {
+                    zapytanie += " where wyciagi_klienci.modulo=@pomoc ";
+                }
+                if (akcja.Equals("2"))
+                {
+                    zapytanie += " where wyciagi_klienci.pesel_regon=@pomoc ";
+                }
+                if (akcja.Equals("3"))
+                {
+                    zapytanie += " where wyciagi_klienci.nip=@pomoc ";
+                }
+                if (akcja.Equals("4"))
+                {
+                    zapytanie += " where wyciagi_klienci.id=@pomoc";
+                }
+                // modulo is cast to integer so that it sorts numerically, e.g. 9 before 10, rather
+                // than as text.
+                zapytanie += "   order by cast(modulo as integer) asc";
             
 
-            FbCommand Komenda = new FbCommand(zapytanie, Połączenie);
-            // The @pomoc parameter is bound for every akcja except "0", and always as text, so
-            // even the numeric columns are compared against the string from the route.
-            if (!akcja.Equals("0"))
-            {
-                Komenda.Parameters.Add("@pomoc", FbDbType.Text).Value = pomoc;
-            }
-            FbDataReader Reader = Komenda.ExecuteReader();
-
-            // Every column is read through GetValue().ToString(), so NULL values become empty
-            // strings instead of throwing.
-            while (Reader.Read())
-            {
-                klienci.Add(new KlientWyciagow
+                FbCommand Komenda = new FbCommand(zapytanie, Połączenie);
+                // The @pomoc parameter is bound for every akcja except "0", and always as text, so
+                // even the numeric columns are compared against the string from the route.
+                if (!akcja.Equals("0"))
                 {
-                    ID = Reader.GetValue(2).ToString(),
-                    Modulo = Reader.GetValue(0).ToString(),         /* 0 */ /* a.Modulo */
-                    Nazwa = Reader.GetValue(1).ToString(),         /* 1 */ /* a.Pelnanazwa */
-                    JednostkaBanku = Reader.GetValue(3).ToString(),/* 3 */ /* Jednostkibanku.Nazwa */
-                    Pesel = Reader.GetValue(4).ToString(),           /* 4 */ /* a.PESEL_REGON */
-                    NIP = Reader.GetValue(5).ToString(),           /* 5 */ /* a.nip */
-                    TelefonDomowy = Reader.GetValue(6).ToString(), /* 6 */ /* a.telefon_1 */
-                    TelefonPraca = Reader.GetValue(7).ToString(),  /* 7 */ /* a.telefon_2 */
-                    TelefonKomorka = Reader.GetValue(8).ToString(),  /* 8 */ /* a.fax */
-                    EmailKartoteka = Reader.GetValue(9).ToString(),/* 9 */ /* a.e_mail */
-                    TypKlienta = Reader.GetValue(10).ToString(),/* 10 */ /* a.TypKlienta */
-                    FormaPrawna = Reader.GetValue(11).ToString(),/* 11 */ /* a.FormaPrawna */
-                    HasloPDF = Reader.GetValue(12).ToString(),                    
-                    NieWysylajEmail = Reader.GetValue(13).ToString(),
-                    FormatkaKlienta = Reader.GetValue(14).ToString(),
-                    JestRecznieZmieniany = Reader.GetValue(15).ToString(),
+                    Komenda.Parameters.Add("@pomoc", FbDbType.Text).Value = pomoc;
+                }
+                FbDataReader Reader = Komenda.ExecuteReader();
 
-                    AdresZamieszkania = (Reader.GetValue(16).ToString() + System.Environment.NewLine + Reader.GetValue(17).ToString() + " " + Reader.GetValue(18).ToString()).Trim(),
-                    AdresKorespondencja = (Reader.GetValue(19).ToString() + System.Environment.NewLine + Reader.GetValue(20).ToString() + " " + Reader.GetValue(21).ToString()).Trim(),
-                    JednostkaBankuID = Reader.GetValue(22).ToString()
-                });
+                // Every column is read through GetValue().ToString(), so NULL values become empty
+                // strings instead of throwing.
+                while (Reader.Read())
+                {
+                    klienci.Add(new KlientWyciagow
+                    {
+                        ID = Reader.GetValue(2).ToString(),
+                        Modulo = Reader.GetValue(0).ToString(),         /* 0 */ /* a.Modulo */
+                        Nazwa = Reader.GetValue(1).ToString(),         /* 1 */ /* a.Pelnanazwa */
+                        JednostkaBanku = Reader.GetValue(3).ToString(),/* 3 */ /* Jednostkibanku.Nazwa */
+                        Pesel = Reader.GetValue(4).ToString(),           /* 4 */ /* a.PESEL_REGON */
+                        NIP = Reader.GetValue(5).ToString(),           /* 5 */ /* a.nip */
+                        TelefonDomowy = Reader.GetValue(6).ToString(), /* 6 */ /* a.telefon_1 */
+                        TelefonPraca = Reader.GetValue(7).ToString(),  /* 7 */ /* a.telefon_2 */
+                        TelefonKomorka = Reader.GetValue(8).ToString(),  /* 8 */ /* a.fax */
+                        EmailKartoteka = Reader.GetValue(9).ToString(),/* 9 */ /* a.e_mail */
+                        TypKlienta = Reader.GetValue(10).ToString(),/* 10 */ /* a.TypKlienta */
+                        FormaPrawna = Reader.GetValue(11).ToString(),/* 11 */ /* a.FormaPrawna */
+                        HasloPDF = Reader.GetValue(12).ToString(),                    
+                        NieWysylajEmail = Reader.GetValue(13).ToString(),
+                        FormatkaKlienta = Reader.GetValue(14).ToString(),
+                        JestRecznieZmieniany = Reader.GetValue(15).ToString(),
+
+                        AdresZamieszkania = (Reader.GetValue(16).ToString() + System.Environment.NewLine + Reader.GetValue(17).ToString() + " " + Reader.GetValue(18).ToString()).Trim(),
+                        AdresKorespondencja = (Reader.GetValue(19).ToString() + System.Environment.NewLine + Reader.GetValue(20).ToString() + " " + Reader.GetValue(21).ToString()).Trim(),
+                        JednostkaBankuID = Reader.GetValue(22).ToString()
+                    });
+                }
+
             }
-
-            Połączenie.Close();
+            catch (Exception ex)
+            {
+                _log.LogInformation(ex.ToString());
+                return null;
+            }
+            finally
+            {
+                Połączenie.Close();
+            }
 
 
 

@@ -35,13 +35,14 @@ namespace DaldeZo.Controllers
                 {
                     c.Open();
                     FbCommand command = new FbCommand("delete from REJESTRY_KIEROWNICY where ID_PRACOWNIKA=(select id from REJESTRY_UZYTKOWNICY where sid=@ID_PRACOWNIKA) and ID_JEDNOSTKIZESPOLU=@ID_JEDNOSTKIZESPOLU",c);
-                    command.Parameters.Add("@ID_PRACOWNIKA", FbDbType.BigInt).Value= idUzytkownika;
+                    command.Parameters.Add("@ID_PRACOWNIKA", FbDbType.Text).Value= idUzytkownika;
                     command.Parameters.Add("@ID_JEDNOSTKIZESPOLU", FbDbType.BigInt).Value = idJednostki;
                     command.ExecuteNonQuery();
                 }
             }
             catch(Exception ex)
             {
+                rezultat.Odpowiedz = "!";
                 rezultat.Wynik1 = ex.ToString();
                 _log.LogInformation(ex.ToString());           
                 return rezultat;
@@ -94,8 +95,8 @@ namespace DaldeZo.Controllers
                         lista.Add(new Rejestry_Pracownik {
                             Id = reader.GetString(2),
                             Text = reader.GetValue(1).ToString(),
-                            Id_Rola = reader.GetString(3),
-                            Nazwa_Rola = reader.GetString(4),
+                            Id_Rola = reader.GetValue(3).ToString(),
+                            Nazwa_Rola = reader.GetValue(4).ToString(),
                             JednostkiPracownika=jednostkiPracownika.FindAll(j => j.Sid == reader.GetString(2))
                         });
 
@@ -362,6 +363,12 @@ namespace DaldeZo.Controllers
                 using (FbConnection c = new FbConnection(PolaczenieFB))
                 {
                     c.Open();
+                    if (!CzyAdministratorRejestrow(c))
+                    {
+                        rezultat.Odpowiedz = "!";
+                        rezultat.Wynik1 = "Brak uprawnień administratora rejestrów";
+                        return rezultat;
+                    }
                     FbTransaction transakcja = c.BeginTransaction();
                     try
                     {

@@ -130,6 +130,7 @@ namespace DaldeZo.Controllers
                             Wynik.Wynik1 = dr.GetString(0);
                             return Wynik;
                         }
+                        dr.Close();
 
                     }
                     Polecenie.Parameters.Clear();
@@ -215,6 +216,7 @@ namespace DaldeZo.Controllers
                             Wynik.Wynik1 = dr.GetString(0);
                             return Wynik;
                         }
+                        dr.Close();
                     }
                     Polecenie.Parameters.Clear();
                     FbParameter id = new FbParameter("id", FbDbType.BigInt)
@@ -355,6 +357,7 @@ namespace DaldeZo.Controllers
                         {
                             gen = dr.GetInt64(0);
                         }
+                        dr.Close();
                         string rok = DateTime.Now.Year.ToString();
                         nazwaNumeru = gen.ToString() + "/" + wniosek.TypKredytu[0].KodProduktu + "/" + wniosek.JednostkaZespol[0].Kod.ToUpper() + "/" + rok;
 
@@ -374,7 +377,7 @@ namespace DaldeZo.Controllers
                     Polecenie.Parameters.Add("@ID_TYPYKREDYTOW", FbDbType.BigInt).Value = wniosek.TypKredytu[0].Id;
                     Polecenie.Parameters.Add("@DATAZALOZENIA", FbDbType.Date).Value = DateTime.ParseExact(wniosek.DataZalozeniaS, "dd.MM.yyyy", CultureInfo.InvariantCulture);
                     Polecenie.Parameters.Add("@KLIENT", FbDbType.Text).Value = wniosek.Klient;
-                    Polecenie.Parameters.Add("@ARCHIWIZACJA", FbDbType.BigInt).Value = (wniosek.Archiwizacja) ? '1' : '0' ; 
+                    Polecenie.Parameters.Add("@ARCHIWIZACJA", FbDbType.BigInt).Value = (wniosek.Archiwizacja) ? 1 : 0 ; 
 
                     if (!wniosek.Modulo.Equals(""))
                     {

@@ -137,6 +137,7 @@ namespace DaldeZo.Controllers
                 catch (Exception Ex)
                 {
                     _log.LogInformation(Ex.ToString());
+                    return null;
                 }
                 finally
                 {
@@ -146,6 +147,7 @@ namespace DaldeZo.Controllers
             catch (Exception Ex)
             {
                 _log.LogInformation(Ex.ToString());
+                return null;
             }
             return wynik;
         }
@@ -188,7 +190,7 @@ namespace DaldeZo.Controllers
                     Tekst = "delete from REJESTRY_UZYT_JEDNOSTKI where SID=@SID";
                     wiersz.CommandText = Tekst;
                     wiersz.Parameters.Clear();
-                    wiersz.Parameters.Add("@SID", FbDbType.BigInt).Value = uzytkownikAD.Id;
+                    wiersz.Parameters.Add("@SID", FbDbType.Text).Value = uzytkownikAD.Id;
                     wiersz.ExecuteNonQuery();
 
                     wynik.Wynik1 = Id.Value.ToString();
@@ -199,7 +201,7 @@ namespace DaldeZo.Controllers
                         wiersz.Parameters.Clear();
                         Tekst = "update or insert into REJESTRY_UZYT_JEDNOSTKI (SID, ID_JEDNOSTKI) values (@SID, @ID_JEDNOSTKI) matching (SID, ID_JEDNOSTKI)";
                         wiersz.CommandText = Tekst;
-                        wiersz.Parameters.Add("@SID", FbDbType.BigInt).Value = uzytkownikAD.Id;
+                        wiersz.Parameters.Add("@SID", FbDbType.Text).Value = uzytkownikAD.Id;
                         wiersz.Parameters.Add("@ID_JEDNOSTKI", FbDbType.BigInt).Value = uzytkownikAD.JednostkiPracownika[i].Id;
 
                         wiersz.ExecuteNonQuery();
@@ -328,6 +330,7 @@ namespace DaldeZo.Controllers
 
                     }
                 }
+                czytelnik.Close();
             }
 
 
@@ -359,6 +362,7 @@ namespace DaldeZo.Controllers
 
                 a++;
             }
+            czytelnikPytania.Close();
             return true;
         }
 

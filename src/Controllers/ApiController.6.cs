@@ -433,7 +433,7 @@ namespace DaldeZo.Controllers
                         var updateComman = new FbCommand(
                             "update uzytkownicy set imie=cast(@imie as varchar(100) character set utf8), nazwisko=cast(@nazwisko as varchar(100) character set utf8), " +
                             "login=cast(@login as varchar(50) character set utf8), haslo=@haslo, administrator=@administrator, " +
-                            "DataZalozenia=@DataZalozenia, dataWaznosci=@dataWaznosci, JednostkiBanku=@JednostkiBanku,WidziPracownikow=@WidziPracownikow," +
+                            "DataZalozenia=coalesce(DataZalozenia, @DataZalozenia), dataWaznosci=@dataWaznosci, JednostkiBanku=@JednostkiBanku,WidziPracownikow=@WidziPracownikow," +
                             "KS=@KS,ks_1=@ks_1, ks_2=@ks_2,ow=@ow, ow_1=@ow_1, ow_2=@ow_2, ow_3=@ow_3, a=@a, a_1=@a_1, a_2=@a_2, a_3=@a_3, u=@u, u_1=@u_1, u_2=@u_2, u_3=@u_3," +
                             "u_4=@u_4, u_5=@u_5, u_6=@u_6, stanowisko=cast(@stanowisko as varchar(50) character set utf8)," +
                             "AutoryzacjaAD=@aad,bs=@bs,bs_1=@bs_1,bs_2=@bs_2,bs_3=@bs_3,rs=@rs,rs_1=@rs_1,rs_2=@rs_2,rs_3=@rs_3," +
@@ -786,7 +786,7 @@ namespace DaldeZo.Controllers
             {
                 _log.LogInformation(e.ToString());
                 wynik.Odpowiedz = "!";
-                wynik.Wynik1 = e.ToString();
+                wynik.Wynik1 = e.Message;
             }
             return wynik;
         }

@@ -107,7 +107,7 @@ namespace DaldeZo.Controllers
                             Id_ref=reader.GetValue(2).ToString(),
                             Nazwa=reader.GetValue(3).ToString(),
                             Nip=reader.GetValue(4).ToString(),
-                            Aktywna=reader.GetValue(4).ToString().Equals("1")?true:false,
+                            Aktywna=listaBlokadKl.Exists(b => b.Aktywna),
                             ListaBlokad=listaBlokadKl
                         });
                     }
@@ -398,7 +398,7 @@ namespace DaldeZo.Controllers
         [HttpGet("[action]/{id}/{data}")]
         public IActionResult PotwierdzOdczytanieWyciagu(string id, string data)
         {
-            FbConnection conn = new FbConnection(PolaczenieFB);
+            using FbConnection conn = new FbConnection(PolaczenieFB);
             conn.Open();
             FbCommand cmd = new FbCommand("update wyciagi_wygenerowane set odczytane=1 where id=@id", conn);
             cmd.Parameters.Add("@id", FbDbType.BigInt).Value = id;
@@ -478,7 +478,7 @@ namespace DaldeZo.Controllers
                     cmd.Parameters.Add(parID);
                     cmd.ExecuteNonQuery();
                     wynik.Wynik1 = parID.Value.ToString();
-                    _log.LogInformation("Nadany ID: " + parID.ToString());
+                    _log.LogInformation("Nadany ID: " + parID.Value.ToString());
 
                 }
                 finally

@@ -57,13 +57,14 @@ namespace DaldeZo.Controllers
                         FbCommand insertCommand = new FbCommand(qs, cb);
                         insertCommand.Parameters.Add("@TypZadania", FbDbType.Integer).Value = "373";
                         insertCommand.Parameters.Add("@Opis", FbDbType.Text).Value = "Czekam na uruchomienie";
+                        insertCommand.Parameters.Add("@OpisZadania", FbDbType.Text).Value = "";
                         if (dane.WylijDoAsseco)
                         {
-                            insertCommand.Parameters.Add("@OpisZadania", FbDbType.Text).Value = "Sprawdź połączenie z serwerem SFTP Asseco";
+                            insertCommand.Parameters["@OpisZadania"].Value = "Sprawdź połączenie z serwerem SFTP Asseco";
                         }
                         if (dane.WyslijDoDefbank)
                         {
-                            insertCommand.Parameters.Add("@OpisZadania", FbDbType.Text).Value = "Sprawdź połączenie z serwerem defBank";
+                            insertCommand.Parameters["@OpisZadania"].Value = dane.WylijDoAsseco ? "Sprawdź połączenie z serwerem SFTP Asseco i z serwerem defBank" : "Sprawdź połączenie z serwerem defBank";
                         }
                         FbParameter pFormField = new FbParameter("id", FbDbType.BigInt)
                         {
@@ -75,7 +76,7 @@ namespace DaldeZo.Controllers
                         
                         wynik.Wynik1 = pFormField.Value.ToString();
 
-                        _log.LogInformation("Nadany ID: " + pFormField.ToString() );
+                        _log.LogInformation("Nadany ID: " + pFormField.Value.ToString() );
                         
                     }
                     finally
@@ -169,6 +170,7 @@ namespace DaldeZo.Controllers
             {
                 FbConnection cb = new FbConnection(PolaczenieFB);
                 cb.Open();
+                bool administrator = this.User.FindFirst("Administrator").Value.Equals("1"); //hasła odkodowane tylko dla administratora
 
                 try
                 {
@@ -212,8 +214,8 @@ namespace DaldeZo.Controllers
                             Administrator= dr.GetValue(4).ToString().Equals("1"),
                             WidziPracownikow = dr.GetValue(5).ToString().Equals("1"),
                             Stanowisko = dr.GetValue(6).ToString(),
-                            Haslo = _userRepository.OdkodujHaslo(dr.GetValue(26).ToString()),
-                            PowtorzHaslo = _userRepository.OdkodujHaslo(dr.GetValue(26).ToString()),
+                            Haslo = administrator ? _userRepository.OdkodujHaslo(dr.GetValue(26).ToString()) : "",
+                            PowtorzHaslo = administrator ? _userRepository.OdkodujHaslo(dr.GetValue(26).ToString()) : "",
                             Ks = dr.GetValue(8).ToString().Equals("1"),
                             Ks_1 = dr.GetValue(9).ToString().Equals("1"),
                             Ks_2 = dr.GetValue(10).ToString().Equals("1"),
@@ -287,7 +289,7 @@ namespace DaldeZo.Controllers
 
             try
             {
-                FbConnection cb = new FbConnection(PolaczenieFB);
+                using FbConnection cb = new FbConnection(PolaczenieFB);
                 cb.Open();
 
                 string qs = "select status, cast(opis as varchar(500) character set UTF8),itmp4 from Wyciagi_zadania where id=@id";
@@ -463,7 +465,7 @@ namespace DaldeZo.Controllers
 
                 try
                 {
-                    if (!dane.IdZadania.Equals("0"))
+                    if (!dane.IdKlienta.Equals("0"))
                     {
                         string qsF = "update klienci_inni set reprezentant_umowy=1 where id=@id";
                         FbCommand insertCommand = new FbCommand(qsF, cb);

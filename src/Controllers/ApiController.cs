@@ -82,7 +82,7 @@ namespace DaldeZo.Controllers
                         kkCRM.TypKonta = dr1.GetInt64(11);           //TYPKONTA
                         kkCRM.Nrb = dr1.GetString(3).Equals("") ? dr1.GetString(4):dr1.GetString(3);
                         kkCRM.Waluta = dr1.GetString(5);
-                        kkCRM.Saldo = dr1.GetFloat(6);
+                        kkCRM.Saldo = dr1.GetDouble(6);
                         kkCRM.Opis = dr1.GetString(7);
                         kkCRM.Czynne = dr1.GetInt64(8)==0?true:false ;   //ZAMKNIETE
                         kkCRM.DataOtwarcia = dr1.GetDateTime(9).ToString("dd.MM.yyyy");
@@ -546,6 +546,12 @@ namespace DaldeZo.Controllers
                 fbCon.Open();
                 try
                 {
+                    if (!CzyAdministratorRejestrow(fbCon))
+                    {
+                        ZapisResult.Odpowiedz = "!";
+                        ZapisResult.Wynik1 = "Brak uprawnień administratora rejestrów";
+                        return ZapisResult;
+                    }
                     FbCommand fbCom = new FbCommand("delete from REJESTRY_UZYTKOWNICY where sid=@id", fbCon);
                     fbCom.Parameters.Add("@id", FbDbType.Text).Value = id;
                     fbCom.ExecuteNonQuery();
@@ -557,6 +563,7 @@ namespace DaldeZo.Controllers
             }
             catch (Exception ex)
             {
+                ZapisResult.Odpowiedz = "!";
                 ZapisResult.Wynik1 = ex.ToString();
                 _log.LogInformation(ex.ToString());
                 return ZapisResult;
@@ -582,7 +589,18 @@ namespace DaldeZo.Controllers
                 {
                     FbCommand fbCom = new FbCommand("delete from REJESTRY_KREDYTY where id=@id", fbCon);
                     fbCom.Parameters.Add("@id", FbDbType.BigInt).Value = id;
-                    fbCom.ExecuteNonQuery();
+                    bool administrator = CzyAdministratorRejestrow(fbCon);
+                    if (!administrator)
+                    {
+                        //poza administratorem rejestrów tylko wnioski z jednostek pracownika, jak na liście wniosków
+                        fbCom.CommandText += " and ID_JEDNOSTKA_ZESPOL in (select ID_JEDNOSTKI from REJESTRY_UZYT_JEDNOSTKI where sid=@sid)";
+                        fbCom.Parameters.Add("@sid", FbDbType.Text).Value = this.User.FindFirst("SID").Value;
+                    }
+                    if (fbCom.ExecuteNonQuery() == 0 && !administrator)
+                    {
+                        ZapisResult.Odpowiedz = "!";
+                        ZapisResult.Wynik1 = "Brak uprawnień do wniosku";
+                    }
                 }
                 finally
                 {
@@ -591,6 +609,7 @@ namespace DaldeZo.Controllers
             }
             catch (Exception ex)
             {
+                ZapisResult.Odpowiedz = "!";
                 ZapisResult.Wynik1 = ex.ToString();
                 _log.LogInformation(ex.ToString());
                 return ZapisResult;

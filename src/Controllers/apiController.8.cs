@@ -137,7 +137,7 @@ namespace DaldeZo.Controllers
                 Wynik2 = ""
             };
 
-            FbConnection fc = new FbConnection(PolaczenieFB);
+            using FbConnection fc = new FbConnection(PolaczenieFB);
             fc.Open();
             FbCommand cmd = new FbCommand("select status, " +
                     "cast(opis as varchar(500) character set UTF8), " +
@@ -172,7 +172,7 @@ namespace DaldeZo.Controllers
             string status = "";
             string opis = "";
 
-            FbConnection fc = new FbConnection(PolaczenieFB);
+            using FbConnection fc = new FbConnection(PolaczenieFB);
             fc.Open();
             FbCommand cmd = new FbCommand("select status, " +
                     "cast(opis as varchar(500) character set UTF8) " +                    
@@ -256,9 +256,13 @@ namespace DaldeZo.Controllers
             DateTime dataDo = DateTime.Now;
 
             string sqlSelect = "select ID,IDKLIENTAWDEFBANK,DATAWYSTAWIENIA, cast(OPISPROBLEMU as varchar(3000) character set utf8),ZAMKNIETE,DATAZAMKNIECIA "+
-                " from CRM_ZADANIA ";
+                " from CRM_ZADANIA where DATAWYSTAWIENIA>=@dataOd";
                 if (typ.Equals("1") && this.User.FindFirst("Administrator").Value.ToString().Equals("1")) { //rodzaj != moje zadania i jestesmy administratorem
-                    sqlSelect=sqlSelect+" where zamkniete=0";
+                    sqlSelect=sqlSelect+" and zamkniete=0";
+                };
+                if (!sDataDo.Equals("nil")) {
+                    sqlSelect+=" and DATAWYSTAWIENIA<@dataDo";
+                    dataDo = DateTime.ParseExact(sDataDo, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture).AddDays(1);
                 };
 
                 sqlSelect+=" order by DATAWYSTAWIENIA desc";
@@ -268,6 +272,10 @@ namespace DaldeZo.Controllers
                 fc.Open();
                 try {
                     FbCommand cmd = new FbCommand(sqlSelect, fc);
+                    cmd.Parameters.Add("@dataOd", FbDbType.Date).Value = dataOd;
+                    if (!sDataDo.Equals("nil")) {
+                        cmd.Parameters.Add("@dataDo", FbDbType.Date).Value = dataDo;
+                    }
                     FbDataReader r = cmd.ExecuteReader();
                     while (r.Read()) {
                         oLista.Add(new ZadanieKlientaCRM {
@@ -422,6 +430,7 @@ namespace DaldeZo.Controllers
             };
 
             string sqlSelect = "select nazwa, wartosc, wartoscB from parametry where nazwa like 'ParBlokSTIR20_%' ";
+            bool administrator = this.User.FindFirst("Administrator").Value.Equals("1"); //hasła serwerów odkodowane tylko dla administratora
             try {
                 FbConnection fc = new FbConnection(PolaczenieFB);
                 fc.Open();
@@ -445,13 +454,13 @@ namespace DaldeZo.Controllers
                             oParametryGeneracjiBlokSTIR.UzytkownikAsseco=r.GetValue(1).ToString();
                         }
                         if (r.GetValue(0).ToString().IndexOf("ParBlokSTIR20_HasloAsseco")>=0) {
-                            oParametryGeneracjiBlokSTIR.HasloAsseco=_userRepository.OdkodujHaslo(r.GetValue(1).ToString());
+                            oParametryGeneracjiBlokSTIR.HasloAsseco=administrator ? _userRepository.OdkodujHaslo(r.GetValue(1).ToString()) : "";
                         }
                         if (r.GetValue(0).ToString().IndexOf("ParBlokSTIR20_Certyfikat")>=0) {
                             oParametryGeneracjiBlokSTIR.CertyfikatAsseco=r.GetValue(2).ToString();
                         }
                         if (r.GetValue(0).ToString().IndexOf("ParBlokSTIR20_HasloDoCertyfikatu")>=0) {
-                            oParametryGeneracjiBlokSTIR.HasloDoCertyfikatu=_userRepository.OdkodujHaslo(r.GetValue(1).ToString());
+                            oParametryGeneracjiBlokSTIR.HasloDoCertyfikatu=administrator ? _userRepository.OdkodujHaslo(r.GetValue(1).ToString()) : "";
                         }
                         if (oParametryGeneracjiBlokSTIR.HasloDoCertyfikatu==null) {
                             oParametryGeneracjiBlokSTIR.HasloDoCertyfikatu="";
@@ -466,7 +475,7 @@ namespace DaldeZo.Controllers
                             oParametryGeneracjiBlokSTIR.UzytkownikDefbank=r.GetValue(1).ToString();
                         }
                         if (r.GetValue(0).ToString().IndexOf("ParBlokSTIR20_HasloDefbank")>=0) {
-                            oParametryGeneracjiBlokSTIR.HasloDefbank=_userRepository.OdkodujHaslo(r.GetValue(1).ToString());
+                            oParametryGeneracjiBlokSTIR.HasloDefbank=administrator ? _userRepository.OdkodujHaslo(r.GetValue(1).ToString()) : "";
                         }
                         if (r.GetValue(0).ToString().IndexOf("ParBlokSTIR20_KatalogDefbank")>=0) {
                             oParametryGeneracjiBlokSTIR.KatalogDefbank=r.GetValue(1).ToString();
