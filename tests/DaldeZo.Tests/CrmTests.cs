@@ -32,7 +32,7 @@ namespace DaldeZo.Tests
 
         private void Konto(long id, long idKlienta, string nrb, int zamkniete, int typ) =>
             _app.Sql(@"insert into crm_konta (idkontawdefbank, idklientawdefbank, nrb, mku, waluta, saldo, opiskonta, zamkniete, dataotwarcia, typkonta, szablon_konta)
-                values (@p0, @p1, @p2, @p3, 'PLN', 1234.5, @p4, @p5, '2020-03-05', @p6, 'SZ1')", id, idKlienta, nrb, "MKU" + id, "Rachunek " + id, zamkniete, typ);
+                values (@p0, @p1, @p2, @p3, 'PLN', 12345678.91, @p4, @p5, '2020-03-05', @p6, 'SZ1')", id, idKlienta, nrb, "MKU" + id, "Rachunek " + id, zamkniete, typ);
 
         private void Powiazanie(long konto, long glowny, long powiazany, int typ) =>
             _app.Sql("insert into crm_wlascicieleipozostali values (@p0, @p1, @p2, @p3)", konto, glowny, powiazany, typ);
@@ -105,7 +105,7 @@ namespace DaldeZo.Tests
             Assert.Equal("Właściciel modula", (string)konta[0]["powiazanie"]);
             Assert.Equal("PL61109010140000071219812874", (string)konta[0]["nrb"]);
             Assert.True((bool)konta[0]["czynne"]);
-            Assert.Equal(1234.5, (double)konta[0]["saldo"]);
+            Assert.Equal(12345678.91, (double)konta[0]["saldo"]);
             Assert.Equal("05.03.2020", (string)konta[0]["dataOtwarcia"]);
             Assert.Equal("SZ1", (string)konta[0]["szablonKonta"]);
             Assert.Equal(2, (long)konta[0]["typKonta"]);
@@ -130,7 +130,7 @@ namespace DaldeZo.Tests
             var rb = Assert.Single(konta["kontaRB"]);
             Assert.Equal("PL27114020040000300201355387", (string)rb["nrb"]);
             Assert.Equal("PLN", (string)rb["waluta"]);
-            Assert.Equal(1234.5, (double)rb["saldo"]);
+            Assert.Equal(12345678.91, (double)rb["saldo"]);
             Assert.Equal("Rachunek " + (b + 3), (string)rb["opis"]);
             Assert.True((bool)rb["czynne"]);
             Assert.Equal("05.03.2020", (string)rb["dataOtwarcia"]);
@@ -222,6 +222,10 @@ namespace DaldeZo.Tests
             var zadania = klient.Pobierz("api/Api/ZadaniaCRMPracownika/0/0/2024-01-01/nil/1").Where(z => (long)z["idKlientaWdefbank"] == b + 3);
             Assert.Equal(new[] { $"{b + 2} 07.05.2024 Zamkniete True 08.05.2024", $"{b + 1} 06.05.2024 Otwarte False 30.12.1899" },
                 zadania.Select(z => $"{z["id"]} {z["dataDodania"]} {z["opisZadania"]} {z["zamkniete"]} {z["dataZamkniecia"]}"));
+            // the period: from its first day, up to and with its last day
+            Func<string, long[]> okres = o => klient.Pobierz($"api/Api/ZadaniaCRMPracownika/0/0/{o}/1").Where(z => (long)z["idKlientaWdefbank"] == b + 3).Select(z => (long)z["id"]).ToArray();
+            Assert.Equal(new[] { b + 2 }, okres("2024-05-07/nil"));
+            Assert.Equal(new[] { b + 1 }, okres("2024-01-01/2024-05-06"));
         }
 
         [Fact]

@@ -51,6 +51,8 @@ namespace DaldeZo.Tests
             Assert.Equal("Anna Ćma", (string)admin.Pobierz($"api/Api/ListaKlientowWyciagow/4/{k2}/1").Single()["nazwa"]);
             Assert.Equal(new[] { k1, k2 }.OrderBy(i => i).Select(i => i.ToString()),
                 admin.Pobierz("api/Api/ListaKlientowWyciagow/0/x/1").Select(x => (string)x["id"]).Where(i => i == k1.ToString() || i == k2.ToString()));
+            // a database error (an id that is no number) answers null, as the other lists do
+            Assert.Equal(System.Net.HttpStatusCode.NoContent, admin.GetAsync("api/Api/ListaKlientowWyciagow/4/abc/1").Result.StatusCode);
 
             var wynik = admin.Wyslij("api/Api/ZapiszZmianeDanychSzczegolowych",
                 new { ID = k1, Nazwa = "Jan Źdźbło", AdresZamieszkania = "ul. Leśna 2", AdresKorespondencja = "skr. 9", JednostkaBankuID = "0" });

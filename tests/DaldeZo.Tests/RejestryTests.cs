@@ -214,6 +214,40 @@ namespace DaldeZo.Tests
         }
 
         [Fact]
+        public void UsuwanieWRejestrzeTylkoZUprawnieniami()
+        {
+            var admin = _app.Zaloguj();
+            var jk = _app.Zaloguj("JKOWALSKI", "Katalog1");
+            string kod = Kod("KU"), typ = (string)DodajTyp(admin, kod, 0)["wynik1"];
+            string a = DodajJednostke(admin, Aplikacja.Unikalny("Jednostka A ")), b = DodajJednostke(admin, Aplikacja.Unikalny("Jednostka B "));
+            string status = DodajStatus(Status()), sid = Aplikacja.Unikalny("S-T-"), klient = Aplikacja.Unikalny("Klient ");
+            string wa = (string)ZapiszWniosek(admin, -1, typ, kod, a, sid, status, klient, 1)["wynik1"];
+            string wb = (string)ZapiszWniosek(admin, -1, typ, kod, b, sid, status, klient, 1)["wynik1"];
+            try
+            {
+                // a worker deletes neither workers nor units, and applications only of his own units
+                Ok(ZapiszPracownika(admin, SidJK, "1", a));
+                Assert.Equal("!", (string)jk.Pobierz($"api/Api/Rejestry_UsunPracownika/{sid}/1")["odpowiedz"]);
+                Assert.Equal("!", (string)jk.Pobierz($"api/Api/Rejestry_UsunJednostkeBanku/{b}/1")["odpowiedz"]);
+                Assert.Equal("!", (string)jk.Pobierz($"api/Api/Rejestry_UsunWniosek/{wb}/1")["odpowiedz"]);
+                Ok(jk.Pobierz($"api/Api/Rejestry_UsunWniosek/{wa}/1"));
+                Assert.Equal(1, _app.Ile("select count(*) from REJESTRY_UZYTKOWNICY where sid=@p0", sid));
+                Assert.Equal(1, _app.Ile("select count(*) from REJESTRY_JEDNOSTKA_ZESPOL where id=@p0", long.Parse(b)));
+                Assert.Equal(long.Parse(wb), Convert.ToInt64(_app.Sql("select list(id) from REJESTRY_KREDYTY where klient=@p0", klient)));
+                // a deletion that fails says so
+                Assert.Equal("!", (string)admin.Pobierz("api/Api/Rejestry_UsunWniosek/abc/1")["odpowiedz"]);
+                Assert.Equal("!", (string)admin.Pobierz($"api/Api/Rejestry_UsunKierownikaZJednostki/{sid}/abc/1")["odpowiedz"]);
+            }
+            finally
+            {
+                admin.Pobierz($"api/Api/Rejestry_UsunTypWniosku/{typ}/1");
+                foreach (var s in new[] { SidJK, sid }) admin.Pobierz($"api/Api/Rejestry_UsunPracownika/{s}/1");
+                foreach (var j in new[] { a, b }) admin.Pobierz($"api/Api/Rejestry_UsunJednostkeBanku/{j}/1");
+                _app.Sql("delete from REJESTRY_STATUSY_ZAWARCIA where id=@p0", long.Parse(status));
+            }
+        }
+
+        [Fact]
         public void NumerWnioskuIdzieGeneratoremSwojegoTypu()
         {
             var k = _app.Zaloguj();

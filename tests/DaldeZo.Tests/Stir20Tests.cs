@@ -47,6 +47,7 @@ namespace DaldeZo.Tests
 
             var naglowek = k.Pobierz($"{Api}DajListeBlokad/{nag}/1").Single();
             Assert.Equal("Firma Żółw " + nag, (string)naglowek["nazwa"]);
+            Assert.True((bool)naglowek["aktywna"]); // a header with an active blockade
             var bl = naglowek["listaBlokad"].Single();
             Assert.Equal(id, (string)bl["id"]);
             Assert.Equal("Naczelnik US Gdańsk", (string)bl["organ_egzekucyjny"]);
@@ -136,19 +137,26 @@ namespace DaldeZo.Tests
             var stare = (JObject)k.Pobierz(Api + "PobierzParametryBlokadSTIR/1");
             try
             {
-                var w = k.Wyslij(Api + "ZapiszParametryGeneracjiBlokadStir", new
+                var dane = JObject.FromObject(new
                 {
                     AutomatycznaGeneracjaPliku = true, GodzinaGeneracji = "06:30", WylijDoAsseco = true, AdresIPAsseco = "10.0.0.5",
                     UzytkownikAsseco = "sftp", HasloAsseco = "Tajne1ż", CertyfikatAsseco = "-----CERT-----", HasloDoCertyfikatu = "Cert2",
                     WyslijDoDefbank = false, AdresIPDefbank = "10.0.0.6", UzytkownikDefbank = "defb", HasloDefbank = "Def3",
                     KatalogDefbank = "/we", Stir30 = true, TypPrzyZapisie = 1
                 });
+                var w = k.Wyslij(Api + "ZapiszParametryGeneracjiBlokadStir", dane);
                 Assert.Equal("373|Sprawdź połączenie z serwerem SFTP Asseco", _app.Sql("select typzadania||'|'||opiszadania from wyciagi_zadania where id=@p0", long.Parse((string)w["wynik1"])));
                 Assert.Equal(Convert.ToBase64String(Encoding.UTF8.GetBytes("Tajne1ż")), _app.Sql("select wartosc from parametry where nazwa='ParBlokSTIR20_HasloAsseco'"));
                 Assert.Equal(Convert.ToBase64String(Encoding.UTF8.GetBytes("Def3")), _app.Sql("select wartosc from parametry where nazwa='ParBlokSTIR20_HasloDefbank'"));
                 var p = k.Pobierz(Api + "PobierzParametryBlokadSTIR/1");
                 Assert.Equal("Tajne1ż|Cert2|Def3|-----CERT-----|06:30|sftp|/we", string.Join("|", new[] { "hasloAsseco", "hasloDoCertyfikatu", "hasloDefbank", "certyfikatAsseco", "godzinaGeneracji", "uzytkownikAsseco", "katalogDefbank" }.Select(n => (string)p[n])));
                 Assert.True((bool)p["automatycznaGeneracjaPliku"] && (bool)p["wylijDoAsseco"] && (bool)p["stir30"] && !(bool)p["wyslijDoDefbank"]);
+                // a user who is no administrator gets the settings without the passwords
+                var pj = _app.Zaloguj("JKOWALSKI", "Katalog1").Pobierz(Api + "PobierzParametryBlokadSTIR/1");
+                Assert.Equal("|||sftp", string.Join("|", new[] { "hasloAsseco", "hasloDoCertyfikatu", "hasloDefbank", "uzytkownikAsseco" }.Select(n => (string)pj[n])));
+                // with neither server chosen the check task is still queued
+                dane["WylijDoAsseco"] = false;
+                Assert.Equal("373|", _app.Sql("select typzadania||'|'||opiszadania from wyciagi_zadania where id=@p0", long.Parse((string)k.Wyslij(Api + "ZapiszParametryGeneracjiBlokadStir", dane)["wynik1"])));
             }
             finally
             {

@@ -48,6 +48,8 @@ namespace DaldeZo.Tests
             Assert.Equal("Tajne1ż", (string)u["haslo"]);
             Assert.True((bool)u["ks"] && (bool)u["crm_2"] && !(bool)u["administrator"] && !(bool)u["crm_1"]);
             Assert.Equal(nazwa, (string)u["jednostkiBanku"].Single()["nazwa_jednostki"]);
+            // only an administrator sees the passwords
+            Assert.Equal("", (string)_app.Zaloguj("JKOWALSKI", "Katalog1").Pobierz("api/Api/DajUzytkownikowSystemu/1").Single(x => (string)x["id"] == id)["haslo"]);
 
             var dane = _app.Zaloguj(login, "Tajne1ż").Pobierz("api/Api/DajDaneZalogowanegoUzytkownika/1");
             Assert.Equal(login.ToUpperInvariant(), (string)dane["login"]);
@@ -56,6 +58,10 @@ namespace DaldeZo.Tests
 
             wynik = admin.Wyslij("api/Api/ZapiszUzytkownikaSystemu", Uzytkownik("0", login.ToUpper(), "Inne1", "Drugi"));
             Assert.Equal("!", (string)wynik["odpowiedz"]);
+            // a database error (a login too long) answers its message, without the stack trace
+            wynik = admin.Wyslij("api/Api/ZapiszUzytkownikaSystemu", Uzytkownik("0", login + new string('x', 60), "Inne1", "Drugi"));
+            Assert.Equal("!", (string)wynik["odpowiedz"]);
+            Assert.DoesNotContain(" at ", (string)wynik["wynik1"]);
             Assert.Equal(1, Convert.ToInt32(_app.Sql("select count(*) from uzytkownicy where login=@p0", login.ToUpperInvariant())));
 
             Assert.Equal("OK", (string)admin.Wyslij("api/Api/UsunUzytkownikaSystemu", new { Id = id })["odpowiedz"]);

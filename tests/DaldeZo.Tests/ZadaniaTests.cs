@@ -169,6 +169,9 @@ namespace DaldeZo.Tests
             Assert.Equal("!", (string)klient.Pobierz($"api/Api/DajImportKlienta/{long.MaxValue}/1")["odpowiedz"]);
             Assert.Equal("!", (string)klient.Pobierz("api/Api/WyslijAssecoNT/abc/1")["odpowiedz"]);
             Assert.Equal(HttpStatusCode.NoContent, klient.GetAsync("api/Api/PobierzPADDlaZadania/abc/1").Result.StatusCode);
+            // a letter task whose parameters cannot be read answers null, not a half-filled form
+            var krotkie = _app.Sql("insert into wyciagi_zadania (typzadania, opis, opiszadania, stmp) values (301, 'x', 'x', '1|2') returning id");
+            Assert.Equal(HttpStatusCode.NoContent, klient.GetAsync($"api/Api/PobierzWygenerowanePismo/{krotkie}/1").Result.StatusCode);
             Assert.Equal("!", (string)klient.Pobierz("api/Api/DajStatusDowolnegoZadania/abc/1")["odpowiedz"]);
             var pismo = Pismo("1", "Błędna data", "1");
             pismo.SaldoNaKoniecDniaMiesiac = "2";
