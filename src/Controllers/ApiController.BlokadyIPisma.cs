@@ -89,21 +89,21 @@ namespace DaldeZo.Controllers
                 FbTransaction Transaction = connection.BeginTransaction();
                 try
                 {
-                    string PoleniezLubZapytanie = "";
+                    string PolecenieLubZapytanie = "";
 
                     if (czyNowa)
                     {
-                        PoleniezLubZapytanie = "insert into STIR20_Blokady (id_naglowka,rodzaj,kwota,waluta,data_rej,data_obow,data_zamk,organ,data_ost_zmiany,sygnatura_post,organ_egzekucyjny,kwota_stala,kwota_podlegajaca_naliczeniu_od,dotychczasowe_odsetki,procent_lub_kwota,wartosc_procent_lub_kwota,zabezpieczenie,aktywna,KtoWpisal,czyNowa,czyUS ) " +
+                        PolecenieLubZapytanie = "insert into STIR20_Blokady (id_naglowka,rodzaj,kwota,waluta,data_rej,data_obow,data_zamk,organ,data_ost_zmiany,sygnatura_post,organ_egzekucyjny,kwota_stala,kwota_podlegajaca_naliczeniu_od,dotychczasowe_odsetki,procent_lub_kwota,wartosc_procent_lub_kwota,zabezpieczenie,aktywna,KtoWpisal,czyNowa,czyUS ) " +
                                                "values (@id_naglowka,@rodzaj,@kwota,@waluta,@data_rej,@data_obow,@data_zamk,(cast(@organ as varchar(200) character set UTF8)),@data_ost_zmiany,(cast(@sygnatura_post as varchar(200) character set UTF8)),(cast(@organ_egzekucyjny as varchar(200) character set UTF8)),@kwota_stala,@kwota_podlegajaca_naliczeniu_od,@dotychczasowe_odsetki,@procent_lub_kwota,@wartosc_procent_lub_kwota,@zabezpieczenie,@aktywna,(cast(@KtoWpisal as varchar(200) character set UTF8)),@czyNowa,@czyUS ) returning ID";
                     }
                     else
                     {
                         // The update leaves KtoWpisal untouched, so the author recorded at insert
                         // is kept across edits.
-                        PoleniezLubZapytanie = "update STIR20_Blokady set id_naglowka=@id_naglowka, rodzaj=@rodzaj, kwota=@kwota, waluta=@waluta,data_rej=@data_rej, data_obow=@data_obow, data_zamk=@data_zamk,organ=(cast(@organ as varchar(200) character set UTF8)),data_ost_zmiany=@data_ost_zmiany,sygnatura_post=(cast(@sygnatura_post as varchar(200) character set UTF8)),organ_egzekucyjny=(cast(@organ_egzekucyjny as varchar(200) character set UTF8)),kwota_stala=@kwota_stala,kwota_podlegajaca_naliczeniu_od=@kwota_podlegajaca_naliczeniu_od,dotychczasowe_odsetki=@dotychczasowe_odsetki,procent_lub_kwota=@procent_lub_kwota,wartosc_procent_lub_kwota=@wartosc_procent_lub_kwota,zabezpieczenie=@zabezpieczenie,aktywna=@aktywna, czyNowa=@czyNowa, czyUS=@czyUS where id=@ID";
+                        PolecenieLubZapytanie = "update STIR20_Blokady set id_naglowka=@id_naglowka, rodzaj=@rodzaj, kwota=@kwota, waluta=@waluta,data_rej=@data_rej, data_obow=@data_obow, data_zamk=@data_zamk,organ=(cast(@organ as varchar(200) character set UTF8)),data_ost_zmiany=@data_ost_zmiany,sygnatura_post=(cast(@sygnatura_post as varchar(200) character set UTF8)),organ_egzekucyjny=(cast(@organ_egzekucyjny as varchar(200) character set UTF8)),kwota_stala=@kwota_stala,kwota_podlegajaca_naliczeniu_od=@kwota_podlegajaca_naliczeniu_od,dotychczasowe_odsetki=@dotychczasowe_odsetki,procent_lub_kwota=@procent_lub_kwota,wartosc_procent_lub_kwota=@wartosc_procent_lub_kwota,zabezpieczenie=@zabezpieczenie,aktywna=@aktywna, czyNowa=@czyNowa, czyUS=@czyUS where id=@ID";
                     }
 
-                    FbCommand sqc = new FbCommand(PoleniezLubZapytanie, connection)
+                    FbCommand sqc = new FbCommand(PolecenieLubZapytanie, connection)
                     {
                         Transaction = Transaction,
                     };
@@ -168,9 +168,9 @@ namespace DaldeZo.Controllers
                     {
                         ListaKont = dane.ListaKont;
 
-                        PoleniezLubZapytanie = "insert into STIR20_Konta (ID_Naglowka, konto, id_konta_defbank) values (@IDNaglowka, (cast(@konto as varchar(50) character set UTF8)), @IDKontaWDefbank)";
+                        PolecenieLubZapytanie = "insert into STIR20_Konta (ID_Naglowka, konto, id_konta_defbank) values (@IDNaglowka, (cast(@konto as varchar(50) character set UTF8)), @IDKontaWDefbank)";
 
-                        FbCommand sqc2 = new FbCommand(PoleniezLubZapytanie, connection);
+                        FbCommand sqc2 = new FbCommand(PolecenieLubZapytanie, connection);
                         sqc2.Transaction = Transaction;
 
                         for (int j = 0; j < ListaKont.Count(); j++)

@@ -383,7 +383,7 @@ namespace DaldeZo.Controllers
 
             String glowna = "-1";
             string s = "";
-            string stes = "";
+            string pole = "";
             try
             {
                 FbConnection m = new FbConnection(PolaczenieFB);
@@ -397,27 +397,27 @@ namespace DaldeZo.Controllers
                     FirebirdSql.Data.FirebirdClient.FbParameter prmid = polecenie.Parameters.Add("@id", FirebirdSql.Data.FirebirdClient.FbDbType.Integer);
                     prmid.Value = id;
                     polecenie.ExecuteNonQuery();
-                    var readerer = polecenie.ExecuteReader();
-                    while (readerer.Read())
+                    var reader = polecenie.ExecuteReader();
+                    while (reader.Read())
                     {
-                        stes = readerer.GetString(0);
-                        if (stes.Equals("301"))
+                        pole = reader.GetString(0);
+                        if (pole.Equals("301"))
                             d.TypGeneracji = "1";
-                        if (stes.Equals("302"))
+                        if (pole.Equals("302"))
                             d.TypGeneracji = "2";
-                        d.Pomoc1 = readerer.GetString(17);
-                        d.Pomoc2 = readerer.GetString(18);
-                        d.EmailTytul = readerer.GetString(13);
-                        d.EmailTresc = readerer.GetString(14);
-                        d.PlikNTA = readerer.GetString(16);
-                        d.OpisWysylkiNTA = readerer.GetString(15);
-                        d.ModuloLubIdGrupy = readerer.GetString(1);
-                        d.DlaKlientowEmailWyslij = readerer.GetString(2);
-                        d.PominKlientowCUI = readerer.GetString(3);
-                        d.UwzglednijWspolwlascicieli = readerer.GetString(4);
-                        d.NazwaPisma = readerer.GetString(5);
-                        d.TrescSMS = readerer.GetString(12);
-                        string[] parametry = readerer.GetString(6).Split('|');
+                        d.Pomoc1 = reader.GetString(17);
+                        d.Pomoc2 = reader.GetString(18);
+                        d.EmailTytul = reader.GetString(13);
+                        d.EmailTresc = reader.GetString(14);
+                        d.PlikNTA = reader.GetString(16);
+                        d.OpisWysylkiNTA = reader.GetString(15);
+                        d.ModuloLubIdGrupy = reader.GetString(1);
+                        d.DlaKlientowEmailWyslij = reader.GetString(2);
+                        d.PominKlientowCUI = reader.GetString(3);
+                        d.UwzglednijWspolwlascicieli = reader.GetString(4);
+                        d.NazwaPisma = reader.GetString(5);
+                        d.TrescSMS = reader.GetString(12);
+                        string[] parametry = reader.GetString(6).Split('|');
                         d.WydrukDwustronny = parametry[0];
                         d.IdWzornikaWydruku = parametry[1];
                         d.PominKlientaGrupowego = parametry[2];
@@ -493,11 +493,11 @@ namespace DaldeZo.Controllers
                         {
                             d.Pesel8 = false;
                         }
-                        stes = readerer.GetString(7);
-                        if (!stes.Equals(""))
+                        pole = reader.GetString(7);
+                        if (!pole.Equals(""))
                         {
-                            stes = readerer.GetDateTime(7).ToString("dd.MM.yyyy");
-                            string[] data1 = stes.Split(".");
+                            pole = reader.GetDateTime(7).ToString("dd.MM.yyyy");
+                            string[] data1 = pole.Split(".");
                             d.SaldoNaKoniecDniaDzien = data1[0];
                             d.SaldoNaKoniecDniaMiesiac = data1[1];
                             d.SaldoNaKoniecDniaRok = data1[2];
@@ -508,8 +508,8 @@ namespace DaldeZo.Controllers
                             d.SaldoNaKoniecDniaMiesiac = "";
                             d.SaldoNaKoniecDniaRok = "";
                         }
-                        stes = readerer.GetString(10);
-                        if (stes.Equals(""))
+                        pole = reader.GetString(10);
+                        if (pole.Equals(""))
                         {
                             d.DataPADDzien = "";
                             d.DataPADMiesiac = "";
@@ -517,14 +517,14 @@ namespace DaldeZo.Controllers
                         }
                         else
                         {
-                            stes = readerer.GetDateTime(10).ToString("dd.MM.yyyy");
-                            string[] data1 = stes.Split(".");
+                            pole = reader.GetDateTime(10).ToString("dd.MM.yyyy");
+                            string[] data1 = pole.Split(".");
                             d.DataPADDzien = data1[0];
                             d.DataPADMiesiac = data1[1];
                             d.DataPADRok = data1[2];
                         }
-                        stes = readerer.GetString(11);
-                        if (stes.Equals(""))
+                        pole = reader.GetString(11);
+                        if (pole.Equals(""))
                         {
                             d.HarmonogramDzien = "";
                             d.HarmonogramMiesiac = "";
@@ -532,8 +532,8 @@ namespace DaldeZo.Controllers
                         }
                         else
                         {
-                            stes = readerer.GetDateTime(11).ToString("dd.MM.yyyy");
-                            string[] data1 = stes.Split(".");
+                            pole = reader.GetDateTime(11).ToString("dd.MM.yyyy");
+                            string[] data1 = pole.Split(".");
                             d.HarmonogramDzien = data1[0];
                             d.HarmonogramMiesiac = data1[1];
                             d.HarmonogramRok = data1[2];

@@ -66,17 +66,17 @@ namespace DaldeZo.Controllers
                         {
                             insertCommand.Parameters["@OpisZadania"].Value = dane.WylijDoAsseco ? "Sprawdź połączenie z serwerem SFTP Asseco i z serwerem defBank" : "Sprawdź połączenie z serwerem defBank";
                         }
-                        FbParameter pFormField = new FbParameter("id", FbDbType.BigInt)
+                        FbParameter parametrId = new FbParameter("id", FbDbType.BigInt)
                         {
                             Direction = System.Data.ParameterDirection.Output
                         };
-                        insertCommand.Parameters.Add(pFormField);
+                        insertCommand.Parameters.Add(parametrId);
                         insertCommand.ExecuteNonQuery();
 
                         
-                        wynik.Wynik1 = pFormField.Value.ToString();
+                        wynik.Wynik1 = parametrId.Value.ToString();
 
-                        _log.LogInformation("Nadany ID: " + pFormField.Value.ToString() );
+                        _log.LogInformation("Nadany ID: " + parametrId.Value.ToString() );
                         
                     }
                     finally
@@ -122,16 +122,16 @@ namespace DaldeZo.Controllers
                         dataDo = dataDo.AddDays(1);
                     }
                     qsLOGI = qsLOGI + " order by id desc";
-                    FbCommand insertCommand = new FbCommand(qsLOGI, cb);
+                    FbCommand selectCommand = new FbCommand(qsLOGI, cb);
 
-                    insertCommand.Parameters.Add("@dataOd", FbDbType.Date).Value = dataOD;
+                    selectCommand.Parameters.Add("@dataOd", FbDbType.Date).Value = dataOD;
                     if (!sDataDo.Equals("nil"))
                     {
-                        insertCommand.Parameters.Add("@dataDo", FbDbType.Date).Value = dataDo;
+                        selectCommand.Parameters.Add("@dataDo", FbDbType.Date).Value = dataDo;
                     }
 
 
-                    FbDataReader dr = insertCommand.ExecuteReader();
+                    FbDataReader dr = selectCommand.ExecuteReader();
 
                     while (dr.Read())
                     {
@@ -384,14 +384,14 @@ namespace DaldeZo.Controllers
 
                         FbCommand insertCommandGK = new FbCommand(qsGrupaK, cb);
                         insertCommandGK.Parameters.Add("@nazwa", FbDbType.Text).Value = dane.NazwaNowejGrupy;
-                        FbParameter pFormField = new FbParameter("id", FbDbType.BigInt)
+                        FbParameter parametrId = new FbParameter("id", FbDbType.BigInt)
                         {
                             Direction = System.Data.ParameterDirection.Output
                         };
-                        insertCommandGK.Parameters.Add(pFormField);
+                        insertCommandGK.Parameters.Add(parametrId);
                         insertCommandGK.ExecuteNonQuery();
 
-                        noweId = pFormField.Value.ToString(); 
+                        noweId = parametrId.Value.ToString(); 
 
                         foreach(GrupaKontD item in Lista)
                         {
@@ -468,31 +468,31 @@ namespace DaldeZo.Controllers
                     if (!dane.IdKlienta.Equals("0"))
                     {
                         string qsF = "update klienci_inni set reprezentant_umowy=1 where id=@id";
-                        FbCommand insertCommand = new FbCommand(qsF, cb);
-                        insertCommand.Parameters.Add("@id", FbDbType.BigInt).Value = dane.IdKlienta;
-                        insertCommand.ExecuteNonQuery();
+                        FbCommand updateCommand = new FbCommand(qsF, cb);
+                        updateCommand.Parameters.Add("@id", FbDbType.BigInt).Value = dane.IdKlienta;
+                        updateCommand.ExecuteNonQuery();
                     }
                     if (!dane.IdKonta.Equals("0"))
                     {
                         string qsF = "update konta_inni set reprezentant_umowy=1 where id=@id";
-                        FbCommand insertCommand = new FbCommand(qsF, cb);
-                        insertCommand.Parameters.Add("@id", FbDbType.BigInt).Value = dane.IdKonta;
-                        insertCommand.ExecuteNonQuery();
+                        FbCommand updateCommand = new FbCommand(qsF, cb);
+                        updateCommand.Parameters.Add("@id", FbDbType.BigInt).Value = dane.IdKonta;
+                        updateCommand.ExecuteNonQuery();
                     }
 
 
                     string qsF1 = "update wyciagi_zadania set status=10 where id=@id";
-                    FbCommand insertCommand1 = new FbCommand(qsF1, cb);
-                    insertCommand1.Parameters.Add("@id", FbDbType.BigInt).Value = dane.IdZadania;
-                    insertCommand1.ExecuteNonQuery();
+                    FbCommand updateCommand1 = new FbCommand(qsF1, cb);
+                    updateCommand1.Parameters.Add("@id", FbDbType.BigInt).Value = dane.IdZadania;
+                    updateCommand1.ExecuteNonQuery();
 
 
                     string qsFz = "update wyciagi_zadania set status=100, Opis=cast(@Opis as varchar(500) character set utf8), DATAWYKONANIA=@dataWykonania where TypZadania=1005 and IDZadaniaNadrzednego=@id";
-                    FbCommand insertCommandz = new FbCommand(qsFz, cb);
-                    insertCommandz.Parameters.Add("@Opis", FbDbType.Text).Value = "Reprezentant Umowy został wybrany";
-                    insertCommandz.Parameters.Add("@id", FbDbType.BigInt).Value = dane.IdZadania;
-                    insertCommandz.Parameters.Add("@dataWykonania", FbDbType.TimeStamp).Value = DateTime.Now;
-                    insertCommandz.ExecuteNonQuery();
+                    FbCommand updateCommandz = new FbCommand(qsFz, cb);
+                    updateCommandz.Parameters.Add("@Opis", FbDbType.Text).Value = "Reprezentant Umowy został wybrany";
+                    updateCommandz.Parameters.Add("@id", FbDbType.BigInt).Value = dane.IdZadania;
+                    updateCommandz.Parameters.Add("@dataWykonania", FbDbType.TimeStamp).Value = DateTime.Now;
+                    updateCommandz.ExecuteNonQuery();
                 }
                 finally
                 {
@@ -546,14 +546,14 @@ namespace DaldeZo.Controllers
                     insertCommand.Parameters.Add("@iTmp1", FbDbType.BigInt).Value = 0;
                     insertCommand.Parameters.Add("@Opis", FbDbType.Text).Value = "Czekam na uruchomienie zadania";
 
-                    FbParameter pFormField = new FbParameter("id", FbDbType.BigInt)
+                    FbParameter parametrId = new FbParameter("id", FbDbType.BigInt)
                         {
                             Direction = System.Data.ParameterDirection.Output
                         };
-                        insertCommand.Parameters.Add(pFormField);
+                        insertCommand.Parameters.Add(parametrId);
                         insertCommand.ExecuteNonQuery();
 
-                    zwrotId = pFormField.Value.ToString();
+                    zwrotId = parametrId.Value.ToString();
                     wynik.Odpowiedz = "OK";
                     wynik.Wynik1 = zwrotId;
                     wynik.Wynik2 = "Czekam na uruchomienie zadania";

@@ -21,13 +21,13 @@ namespace DaldeZo.Controllers
         private readonly bool TylkoSTIR;        //gdy true - obsługa SQLServer; gdy false - obsługa Firebird
         private readonly string PolaczenieFB;
         private readonly string PolaczenieFB_STIR;
-        private readonly ILogger<HomeController> _log;
+        private readonly ILogger<ApiController> _log;
 
         private List<JednostkaBanku> GJednostkiBanku = new List<JednostkaBanku>();
         private List<ZgodaKlienta> _wszystkieZgodyKlientowCRM = new List<ZgodaKlienta>();
         private List<KontoKlientaCRM> _wszystkieKontaKlientowCRM = new List<KontoKlientaCRM>(); 
 
-        public ApiController(IUserRepository userRepository, IConfiguration configuration, ILogger<HomeController> log)
+        public ApiController(IUserRepository userRepository, IConfiguration configuration, ILogger<ApiController> log)
         {
             _userRepository = userRepository;
             _configuration = configuration;
@@ -36,8 +36,8 @@ namespace DaldeZo.Controllers
             PolaczenieFB = _userRepository.DajPolaczenieFB();
             PolaczenieFB_STIR = _userRepository.DajPolaczenieFB_STIR();
             TylkoSTIR = _userRepository.DajTylkoSTIR();
-            _wszystkieZgodyKlientowCRM = _userRepository.GetGwszystkieZgodyKlientowCRM1();
-            _wszystkieKontaKlientowCRM = _userRepository.GetGwszystkieKontaKlientowCRM();
+            _wszystkieZgodyKlientowCRM = _userRepository.GetWszystkieZgodyKlientowCRM();
+            _wszystkieKontaKlientowCRM = _userRepository.GetWszystkieKontaKlientowCRM();
         }
 
         public void ZapiszLog(string msg)
@@ -118,9 +118,9 @@ namespace DaldeZo.Controllers
                 return;
             }
 
-            _userRepository.SetGwszystkieKontaKlientowCRM(GKontaklientaCRM);        //ZAPISUJE w USLUDZE tymczasowa liste
+            _userRepository.SetWszystkieKontaKlientowCRM(GKontaklientaCRM);        //ZAPISUJE w USLUDZE tymczasowa liste
             ZapiszLog("Wysłałem bazę kont do Usługi, liczba kont: " + GKontaklientaCRM.Count); 
-            _wszystkieKontaKlientowCRM = _userRepository.GetGwszystkieKontaKlientowCRM();   //wczytanie zapisanej informacji w USŁUDZE
+            _wszystkieKontaKlientowCRM = _userRepository.GetWszystkieKontaKlientowCRM();   //wczytanie zapisanej informacji w USŁUDZE
 
         }
 
@@ -179,7 +179,7 @@ namespace DaldeZo.Controllers
                 _log.LogInformation("Błąd pobrania Wszystki zgód Klientów CRM: " + ex.ToString());
                 return;
             }
-            _userRepository.SetGwszystkieZgodyKlientowCRM1(GZgodyKlienta);        //ZAPISUJE w USLUDZE wszystkie zgody Klientów CRM
+            _userRepository.SetWszystkieZgodyKlientowCRM(GZgodyKlienta);        //ZAPISUJE w USLUDZE wszystkie zgody Klientów CRM
             _wszystkieZgodyKlientowCRM = GZgodyKlienta;     //zapis lokalny w kontrolerze
 
         }

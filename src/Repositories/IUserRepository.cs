@@ -11,10 +11,10 @@ namespace DaldeZo.Repositories
         string DajPolaczenieFB();
         string DajPolaczenieFB_STIR();
         bool DajTylkoSTIR();
-        List<ZgodaKlienta> GetGwszystkieZgodyKlientowCRM1();
-        void SetGwszystkieZgodyKlientowCRM1(List<ZgodaKlienta> lista);
-        List<KontoKlientaCRM> GetGwszystkieKontaKlientowCRM();
-        void SetGwszystkieKontaKlientowCRM(List<KontoKlientaCRM> lista);
+        List<ZgodaKlienta> GetWszystkieZgodyKlientowCRM();
+        void SetWszystkieZgodyKlientowCRM(List<ZgodaKlienta> lista);
+        List<KontoKlientaCRM> GetWszystkieKontaKlientowCRM();
+        void SetWszystkieKontaKlientowCRM(List<KontoKlientaCRM> lista);
         string ZakodujHaslo(string haslo);
         string OdkodujHaslo(string haslo);
         List<UzytkownikAD> DajListeUzytkownikowAD();

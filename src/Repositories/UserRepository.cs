@@ -26,10 +26,10 @@ namespace DaldeZo.Repositories
         public string DajPolaczenieFB_STIR() => _configuration["PolaczenieFB_STIR"];
         public bool DajTylkoSTIR() => _configuration.GetValue<bool>("TylkoSTIR");
 
-        public List<ZgodaKlienta> GetGwszystkieZgodyKlientowCRM1() { lock (_blokada) return _zgodyKlientowCRM; }
-        public void SetGwszystkieZgodyKlientowCRM1(List<ZgodaKlienta> lista) { lock (_blokada) _zgodyKlientowCRM = lista ?? new List<ZgodaKlienta>(); }
-        public List<KontoKlientaCRM> GetGwszystkieKontaKlientowCRM() { lock (_blokada) return _kontaKlientowCRM; }
-        public void SetGwszystkieKontaKlientowCRM(List<KontoKlientaCRM> lista) { lock (_blokada) _kontaKlientowCRM = lista ?? new List<KontoKlientaCRM>(); }
+        public List<ZgodaKlienta> GetWszystkieZgodyKlientowCRM() { lock (_blokada) return _zgodyKlientowCRM; }
+        public void SetWszystkieZgodyKlientowCRM(List<ZgodaKlienta> lista) { lock (_blokada) _zgodyKlientowCRM = lista ?? new List<ZgodaKlienta>(); }
+        public List<KontoKlientaCRM> GetWszystkieKontaKlientowCRM() { lock (_blokada) return _kontaKlientowCRM; }
+        public void SetWszystkieKontaKlientowCRM(List<KontoKlientaCRM> lista) { lock (_blokada) _kontaKlientowCRM = lista ?? new List<KontoKlientaCRM>(); }
 
         //hasła w bazie są przechowywane w postaci odwracalnej (Base64 z UTF-8)
         public string ZakodujHaslo(string haslo) => Convert.ToBase64String(Encoding.UTF8.GetBytes(haslo ?? ""));
