@@ -92,12 +92,12 @@ namespace DaldeZo.Controllers
                                     Dotychczasowe_odsetki=Convert.ToDouble(reader1.GetValue(14).ToString()).ToString("0.00"),
                                     Procent_lub_kwota=reader1.GetValue(15).ToString(),
                                     Wartosc_procent_lub_kwota=Convert.ToDouble(reader1.GetValue(16).ToString()).ToString("0.00"),
-                                    Aktywna=reader1.GetValue(17).ToString().Equals("1")?true:false,
+                                    Aktywna=reader1.GetValue(17).ToString().Equals("1"),
                                     Zabezpieczenie=reader1.GetValue(18).ToString(),
                                     ListaKont=listaKont,
                                     OstatnieRaportowanieZaDzien=reader1.GetDateTime(19).ToString("dd.MM.yyyy"),
                                     KwotaOstatniegoRaportowania=Convert.ToDouble(reader1.GetValue(20).ToString()).ToString("0.00"),
-                                    CzyUS=(reader1.GetInt64(21).Equals(1)?true:false)
+                                    CzyUS=reader1.GetInt64(21).Equals(1)
                                 });
                             }
                         }
@@ -215,12 +215,12 @@ namespace DaldeZo.Controllers
                             Dotychczasowe_odsetki=Convert.ToDouble(reader1.GetValue(14).ToString()).ToString("0.00"),
                             Procent_lub_kwota=reader1.GetValue(15).ToString(),
                             Wartosc_procent_lub_kwota=Convert.ToDouble(reader1.GetValue(16).ToString()).ToString("0.00"),
-                            Aktywna=reader1.GetValue(17).ToString().Equals("1")?true:false,
+                            Aktywna=reader1.GetValue(17).ToString().Equals("1"),
                             Zabezpieczenie=reader1.GetValue(18).ToString(),
                             ListaKont=listaKont,
                             OstatnieRaportowanieZaDzien=reader1.GetDateTime(19).ToString("dd.MM.yyyy"),
                             KwotaOstatniegoRaportowania=Convert.ToDouble(reader1.GetValue(20).ToString()).ToString("0.00"), 
-                            CzyUS=(reader1.GetInt64(21).Equals(1)?true:false)
+                            CzyUS=reader1.GetInt64(21).Equals(1)
                         });
                     }
                 }finally
@@ -276,11 +276,11 @@ namespace DaldeZo.Controllers
                 Imie = this.User.FindFirst(ClaimTypes.GivenName).Value,
                 Nazwisko = this.User.FindFirst(ClaimTypes.Surname).Value,
                 Login = this.User.FindFirst("Login").Value,
-                Administrator = this.User.FindFirst("Administrator").Value.ToString().Equals("1") ? true : false,
-                NazwaRoli = this.User.FindFirst("NazwaRoli").Value.ToString()
+                Administrator = this.User.FindFirst("Administrator").Value.Equals("1"),
+                NazwaRoli = this.User.FindFirst("NazwaRoli").Value
             };
             wynik.TylkoSTIR = TylkoSTIR;
-            wynik.Sid = this.User.FindFirst("SID").Value.ToString();
+            wynik.Sid = this.User.FindFirst("SID").Value;
             //uprawnienia głowne
             if (wynik.Administrator)
             {
@@ -290,9 +290,9 @@ namespace DaldeZo.Controllers
             }
             else
             {
-                wynik.Ks = this.User.FindFirst("Ks").Value.ToString().Equals("1") ? true : false;
-                wynik.Ks_1 = this.User.FindFirst("Ks_1").Value.ToString().Equals("1") ? true : false;
-                wynik.Ks_2 = this.User.FindFirst("Ks_2").Value.ToString().Equals("1") ? true : false;
+                wynik.Ks = this.User.FindFirst("Ks").Value.Equals("1");
+                wynik.Ks_1 = this.User.FindFirst("Ks_1").Value.Equals("1");
+                wynik.Ks_2 = this.User.FindFirst("Ks_2").Value.Equals("1");
             }
             if (wynik.Administrator)
             {
@@ -303,10 +303,10 @@ namespace DaldeZo.Controllers
             }
             else
             {
-                wynik.Ow = this.User.FindFirst("Ow").Value.ToString().Equals("1") ? true : false;
-                wynik.Ow_1 = this.User.FindFirst("Ow_1").Value.ToString().Equals("1") ? true : false;
-                wynik.Ow_2 = this.User.FindFirst("Ow_2").Value.ToString().Equals("1") ? true : false;
-                wynik.Ow_3 = this.User.FindFirst("Ow_3").Value.ToString().Equals("1") ? true : false;
+                wynik.Ow = this.User.FindFirst("Ow").Value.Equals("1");
+                wynik.Ow_1 = this.User.FindFirst("Ow_1").Value.Equals("1");
+                wynik.Ow_2 = this.User.FindFirst("Ow_2").Value.Equals("1");
+                wynik.Ow_3 = this.User.FindFirst("Ow_3").Value.Equals("1");
             }
             if (wynik.Administrator)
             {
@@ -317,10 +317,10 @@ namespace DaldeZo.Controllers
             }
             else
             {
-                wynik.A = this.User.FindFirst("A").Value.ToString().Equals("1") ? true : false;
-                wynik.A_1 = this.User.FindFirst("A_1").Value.ToString().Equals("1") ? true : false;
-                wynik.A_2 = this.User.FindFirst("A_2").Value.ToString().Equals("1") ? true : false;
-                wynik.A_3= this.User.FindFirst("A_3").Value.ToString().Equals("1") ? true : false;
+                wynik.A = this.User.FindFirst("A").Value.Equals("1");
+                wynik.A_1 = this.User.FindFirst("A_1").Value.Equals("1");
+                wynik.A_2 = this.User.FindFirst("A_2").Value.Equals("1");
+                wynik.A_3= this.User.FindFirst("A_3").Value.Equals("1");
             }
             if (wynik.Administrator)
             {
@@ -334,13 +334,13 @@ namespace DaldeZo.Controllers
             }
             else
             {
-                wynik.U = this.User.FindFirst("U").Value.ToString().Equals("1") ? true : false;
-                wynik.U_1 = this.User.FindFirst("U_1").Value.ToString().Equals("1") ? true : false;
-                wynik.U_2 = this.User.FindFirst("U_2").Value.ToString().Equals("1") ? true : false;
-                wynik.U_3 = this.User.FindFirst("U_3").Value.ToString().Equals("1") ? true : false;
-                wynik.U_4 = this.User.FindFirst("U_4").Value.ToString().Equals("1") ? true : false;
-                wynik.U_5 = this.User.FindFirst("U_5").Value.ToString().Equals("1") ? true : false;
-                wynik.U_6 = this.User.FindFirst("U_6").Value.ToString().Equals("1") ? true : false;
+                wynik.U = this.User.FindFirst("U").Value.Equals("1");
+                wynik.U_1 = this.User.FindFirst("U_1").Value.Equals("1");
+                wynik.U_2 = this.User.FindFirst("U_2").Value.Equals("1");
+                wynik.U_3 = this.User.FindFirst("U_3").Value.Equals("1");
+                wynik.U_4 = this.User.FindFirst("U_4").Value.Equals("1");
+                wynik.U_5 = this.User.FindFirst("U_5").Value.Equals("1");
+                wynik.U_6 = this.User.FindFirst("U_6").Value.Equals("1");
             }
             if (wynik.Administrator)
             {
@@ -351,10 +351,10 @@ namespace DaldeZo.Controllers
             }
             else
             {
-                wynik.Bs = this.User.FindFirst("BS").Value.ToString().Equals("1") ? true : false;
-                wynik.Bs_1 = this.User.FindFirst("BS_1").Value.ToString().Equals("1") ? true : false;
-                wynik.Bs_2 = this.User.FindFirst("BS_2").Value.ToString().Equals("1") ? true : false;
-                wynik.Bs_3 = this.User.FindFirst("BS_3").Value.ToString().Equals("1") ? true : false;
+                wynik.Bs = this.User.FindFirst("BS").Value.Equals("1");
+                wynik.Bs_1 = this.User.FindFirst("BS_1").Value.Equals("1");
+                wynik.Bs_2 = this.User.FindFirst("BS_2").Value.Equals("1");
+                wynik.Bs_3 = this.User.FindFirst("BS_3").Value.Equals("1");
             }
             if (wynik.Administrator)
             {
@@ -368,13 +368,13 @@ namespace DaldeZo.Controllers
             }
             else
             {
-                wynik.Crm = this.User.FindFirst("CRM").Value.ToString().Equals("1") ? true : false;
-                wynik.Crm_a = this.User.FindFirst("CRM_A").Value.ToString().Equals("1") ? true : false;
-                wynik.Crm_1 = this.User.FindFirst("CRM_1").Value.ToString().Equals("1") ? true : false;
-                wynik.Crm_2 = this.User.FindFirst("CRM_2").Value.ToString().Equals("1") ? true : false;
-                wynik.Crm_3 = this.User.FindFirst("CRM_3").Value.ToString().Equals("1") ? true : false;
-                wynik.Crm_4 = this.User.FindFirst("CRM_4").Value.ToString().Equals("1") ? true : false;
-                wynik.Crm_5 = this.User.FindFirst("CRM_5").Value.ToString().Equals("1") ? true : false;
+                wynik.Crm = this.User.FindFirst("CRM").Value.Equals("1");
+                wynik.Crm_a = this.User.FindFirst("CRM_A").Value.Equals("1");
+                wynik.Crm_1 = this.User.FindFirst("CRM_1").Value.Equals("1");
+                wynik.Crm_2 = this.User.FindFirst("CRM_2").Value.Equals("1");
+                wynik.Crm_3 = this.User.FindFirst("CRM_3").Value.Equals("1");
+                wynik.Crm_4 = this.User.FindFirst("CRM_4").Value.Equals("1");
+                wynik.Crm_5 = this.User.FindFirst("CRM_5").Value.Equals("1");
             }
             if (wynik.Administrator)
             {
@@ -385,10 +385,10 @@ namespace DaldeZo.Controllers
             }
             else
             {
-                wynik.Rs = this.User.FindFirst("RS").Value.ToString().Equals("1") ? true : false;
-                wynik.Rs_1 = this.User.FindFirst("RS_1").Value.ToString().Equals("1") ? true : false;
-                wynik.Rs_2 = this.User.FindFirst("RS_2").Value.ToString().Equals("1") ? true : false;
-                wynik.Rs_3 = this.User.FindFirst("RS_3").Value.ToString().Equals("1") ? true : false;
+                wynik.Rs = this.User.FindFirst("RS").Value.Equals("1");
+                wynik.Rs_1 = this.User.FindFirst("RS_1").Value.Equals("1");
+                wynik.Rs_2 = this.User.FindFirst("RS_2").Value.Equals("1");
+                wynik.Rs_3 = this.User.FindFirst("RS_3").Value.Equals("1");
             }
             return wynik;
         }

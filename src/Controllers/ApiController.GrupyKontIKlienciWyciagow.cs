@@ -7,6 +7,7 @@ using FirebirdSql.Data.FirebirdClient;
 using Microsoft.AspNetCore.Authorization;
 using System.Text;
 using Microsoft.Extensions.Logging;
+using DaldeZo.Wspolne;
 
 
 namespace DaldeZo.Controllers
@@ -31,9 +32,9 @@ namespace DaldeZo.Controllers
                 if (!dane.Id.Equals("-1"))
                 {
                     FbCommand polecenie = new FbCommand("update konta_grupyd set szablon_konta=cast(@nazwa as varchar(50) character set UTF8)  where id=@id", m);
-                    FirebirdSql.Data.FirebirdClient.FbParameter par1 = polecenie.Parameters.Add("@nazwa", FbDbType.VarChar);
+                    FbParameter par1 = polecenie.Parameters.Add("@nazwa", FbDbType.VarChar);
                     par1.Value = dane.SzablonKonta;
-                    FirebirdSql.Data.FirebirdClient.FbParameter par2 = polecenie.Parameters.Add("@id", FbDbType.Integer);
+                    FbParameter par2 = polecenie.Parameters.Add("@id", FbDbType.Integer);
                     par2.Value = dane.Id;
                     polecenie.ExecuteNonQuery();
                     m.Close();
@@ -41,11 +42,11 @@ namespace DaldeZo.Controllers
                 else
                 {
                     FbCommand polecenie = new FbCommand("insert into konta_grupyd (szablon_konta,idn) values (cast(@nazwa as varchar(50) character set UTF8),@idn) returning id", m);
-                    FirebirdSql.Data.FirebirdClient.FbParameter par1 = polecenie.Parameters.Add("@nazwa", FbDbType.VarChar);
+                    FbParameter par1 = polecenie.Parameters.Add("@nazwa", FbDbType.VarChar);
                     par1.Value = dane.SzablonKonta;
-                    FirebirdSql.Data.FirebirdClient.FbParameter par2 = polecenie.Parameters.Add("@idn", FbDbType.Integer);
+                    FbParameter par2 = polecenie.Parameters.Add("@idn", FbDbType.Integer);
                     par2.Value = dane.IdN;
-                    FirebirdSql.Data.FirebirdClient.FbParameter par3 = new FbParameter("id", FbDbType.Integer);
+                    FbParameter par3 = new FbParameter("id", FbDbType.Integer);
                     par3.Direction = System.Data.ParameterDirection.Output;
                     polecenie.Parameters.Add(par3);
                     polecenie.ExecuteNonQuery();
@@ -74,11 +75,11 @@ namespace DaldeZo.Controllers
                 using FbConnection m = new FbConnection(PolaczenieFB);
                 m.Open();
                 FbCommand polecenie = new FbCommand("delete from konta_grupyn where id=@id", m);
-                FirebirdSql.Data.FirebirdClient.FbParameter par2 = polecenie.Parameters.Add("@id", FbDbType.Integer);
+                FbParameter par2 = polecenie.Parameters.Add("@id", FbDbType.Integer);
                 par2.Value = dane.Id;
                 polecenie.ExecuteNonQuery();
                 FbCommand polecenie2 = new FbCommand("delete from konta_grupyD where idn=@id", m);
-                FirebirdSql.Data.FirebirdClient.FbParameter par1 = polecenie2.Parameters.Add("@id", FbDbType.Integer);
+                FbParameter par1 = polecenie2.Parameters.Add("@id", FbDbType.Integer);
                 par1.Value = dane.Id;
                 polecenie2.ExecuteNonQuery();
                 m.Close();
@@ -104,7 +105,7 @@ namespace DaldeZo.Controllers
                 using FbConnection m = new FbConnection(PolaczenieFB);
                 m.Open();
                 FbCommand polecenie = new FbCommand("delete from konta_grupyd where id=@id", m);
-                FirebirdSql.Data.FirebirdClient.FbParameter par2 = polecenie.Parameters.Add("@id", FbDbType.Integer);
+                FbParameter par2 = polecenie.Parameters.Add("@id", FbDbType.Integer);
                 par2.Value = dane.Id;
                 polecenie.ExecuteNonQuery();
                 m.Close();
@@ -135,9 +136,9 @@ namespace DaldeZo.Controllers
                 using FbConnection m = new FbConnection(PolaczenieFB);
                 m.Open();
                 FbCommand polecenie = new FbCommand("update wyciagi_klienci set HasloPDF=cast(@haslo as varchar(50) character set UTF8)  where id=@id", m);
-                FirebirdSql.Data.FirebirdClient.FbParameter par1 = polecenie.Parameters.Add("@haslo", FbDbType.VarChar);
+                FbParameter par1 = polecenie.Parameters.Add("@haslo", FbDbType.VarChar);
                 par1.Value = klient.HasloPDF;
-                FirebirdSql.Data.FirebirdClient.FbParameter par2 = polecenie.Parameters.Add("@id", FbDbType.Integer);
+                FbParameter par2 = polecenie.Parameters.Add("@id", FbDbType.Integer);
                 par2.Value = klient.ID;
                 polecenie.ExecuteNonQuery();
                 m.Close();
@@ -159,7 +160,7 @@ namespace DaldeZo.Controllers
                 using FbConnection m = new FbConnection(PolaczenieFB);
                 m.Open();
                 FbCommand polecenie = new FbCommand("update wyciagi_klienci set RECZNIEZMIENIONANAZWAKLIENTA=0  where id=@id", m);
-                FirebirdSql.Data.FirebirdClient.FbParameter par2 = polecenie.Parameters.Add("@id", FbDbType.Integer);
+                FbParameter par2 = polecenie.Parameters.Add("@id", FbDbType.Integer);
                 par2.Value = klient.ID;
                 polecenie.ExecuteNonQuery();
                 m.Close();
@@ -181,9 +182,9 @@ namespace DaldeZo.Controllers
                 try
                 {
                     FbCommand polecenie = new FbCommand("update wyciagi_klienci set NIEWYSYLAJEMAIL=@wartosc  where id=@id", m);
-                    FirebirdSql.Data.FirebirdClient.FbParameter par1 = polecenie.Parameters.Add("@wartosc", FbDbType.SmallInt);
+                    FbParameter par1 = polecenie.Parameters.Add("@wartosc", FbDbType.SmallInt);
                     par1.Value = klient.NieWysylajEmail;
-                    FirebirdSql.Data.FirebirdClient.FbParameter par2 = polecenie.Parameters.Add("@id", FbDbType.Integer);
+                    FbParameter par2 = polecenie.Parameters.Add("@id", FbDbType.Integer);
                     par2.Value = klient.ID;
                     polecenie.ExecuteNonQuery();
                 }
@@ -232,21 +233,21 @@ namespace DaldeZo.Controllers
                         " adr_ulica=cast(@adr_ulica as varchar(100) character set UTF8), adr_KodPocztowy=@pusty, adr_miejscowosc=@pusty," +
                         " adk_ulica=cast(@adk_ulica as varchar(100) character set UTF8), adk_KodPocztowy=@pusty, adk_miejscowosc=@pusty, RECZNIEZMIENIONANAZWAKLIENTA=1 " +
                         " where id=@id", m);
-                    FirebirdSql.Data.FirebirdClient.FbParameter par1 = polecenie.Parameters.Add("@nazwa", FbDbType.VarChar);
+                    FbParameter par1 = polecenie.Parameters.Add("@nazwa", FbDbType.VarChar);
                     par1.Value = nazwaklienta;
 
-                    FirebirdSql.Data.FirebirdClient.FbParameter par2 = polecenie.Parameters.Add("@adr_ulica", FbDbType.VarChar);
+                    FbParameter par2 = polecenie.Parameters.Add("@adr_ulica", FbDbType.VarChar);
                     par2.Value = adr_ulica;
-                    FirebirdSql.Data.FirebirdClient.FbParameter par3 = polecenie.Parameters.Add("@pusty", FbDbType.VarChar);
+                    FbParameter par3 = polecenie.Parameters.Add("@pusty", FbDbType.VarChar);
                     par3.Value = "";
 
-                    FirebirdSql.Data.FirebirdClient.FbParameter par4 = polecenie.Parameters.Add("@adk_ulica", FbDbType.VarChar);
+                    FbParameter par4 = polecenie.Parameters.Add("@adk_ulica", FbDbType.VarChar);
                     par4.Value = adk_ulica;
 
-                    FirebirdSql.Data.FirebirdClient.FbParameter par5 = polecenie.Parameters.Add("@jednostka", FbDbType.SmallInt);
+                    FbParameter par5 = polecenie.Parameters.Add("@jednostka", FbDbType.SmallInt);
 
                     par5.Value = klient.JednostkaBankuID;
-                    FirebirdSql.Data.FirebirdClient.FbParameter par6 = polecenie.Parameters.Add("@id", FbDbType.Integer);
+                    FbParameter par6 = polecenie.Parameters.Add("@id", FbDbType.Integer);
                     par6.Value = klient.ID;
                     polecenie.ExecuteNonQuery();
                 }
@@ -284,19 +285,19 @@ namespace DaldeZo.Controllers
                     FbCommand polecenie = new FbCommand("update wyciagi_konta set OpisKonta=cast(@OpisKonta as varchar(200) character set UTF8), TypWyciagu=@TypWyciagu, IDWzornika=@IDWzornika, " +
                         " FormaWysylki=@FormaWysylki, DOLACZMT940=@DOLACZMT940, DOLACZELIXIR=@DOLACZELIXIR, ZMIANADANYCHWSTOSUNKUDOWZORCA=1" +
                           " where id=@id", m);
-                    FirebirdSql.Data.FirebirdClient.FbParameter par1 = polecenie.Parameters.Add("@OpisKonta", FbDbType.VarChar);
+                    FbParameter par1 = polecenie.Parameters.Add("@OpisKonta", FbDbType.VarChar);
                     par1.Value = konto.Opiskonta;
-                    FirebirdSql.Data.FirebirdClient.FbParameter par5 = polecenie.Parameters.Add("@TypWyciagu", FbDbType.SmallInt);
+                    FbParameter par5 = polecenie.Parameters.Add("@TypWyciagu", FbDbType.SmallInt);
                     par5.Value = konto.TypWyciagu;
-                    FirebirdSql.Data.FirebirdClient.FbParameter par6 = polecenie.Parameters.Add("@IDWzornika", FbDbType.Integer);
+                    FbParameter par6 = polecenie.Parameters.Add("@IDWzornika", FbDbType.Integer);
                     par6.Value = konto.IdWzornika;
-                    FirebirdSql.Data.FirebirdClient.FbParameter par7 = polecenie.Parameters.Add("@FormaWysylki", FbDbType.SmallInt);
+                    FbParameter par7 = polecenie.Parameters.Add("@FormaWysylki", FbDbType.SmallInt);
                     par7.Value = konto.RodzajWysylki;
-                    FirebirdSql.Data.FirebirdClient.FbParameter par2 = polecenie.Parameters.Add("@id", FbDbType.Integer);
+                    FbParameter par2 = polecenie.Parameters.Add("@id", FbDbType.Integer);
                     par2.Value = konto.IdKonta;
-                    FirebirdSql.Data.FirebirdClient.FbParameter par3 = polecenie.Parameters.Add("@DOLACZMT940", FbDbType.SmallInt);
+                    FbParameter par3 = polecenie.Parameters.Add("@DOLACZMT940", FbDbType.SmallInt);
                     par3.Value = konto.Mt940;
-                    FirebirdSql.Data.FirebirdClient.FbParameter par4 = polecenie.Parameters.Add("@DOLACZELIXIR", FbDbType.SmallInt);
+                    FbParameter par4 = polecenie.Parameters.Add("@DOLACZELIXIR", FbDbType.SmallInt);
                     par4.Value = konto.Elix;
 
                     polecenie.ExecuteNonQuery();
@@ -331,10 +332,10 @@ namespace DaldeZo.Controllers
                 try
                 {
                     FbCommand polecenie = new FbCommand("update wyciagi_email set adres_email=@adres where id=@id", m);
-                    polecenie.Parameters.Add("@adres", FirebirdSql.Data.FirebirdClient.FbDbType.VarChar);
-                    polecenie.Parameters.Add("@id", FirebirdSql.Data.FirebirdClient.FbDbType.Integer);
-                    ((FirebirdSql.Data.FirebirdClient.FbParameter)(polecenie.Parameters[0])).Value = email.Adres;
-                    ((FirebirdSql.Data.FirebirdClient.FbParameter)(polecenie.Parameters[1])).Value = email.Id;
+                    polecenie.Parameters.Add("@adres", FbDbType.VarChar);
+                    polecenie.Parameters.Add("@id", FbDbType.Integer);
+                    polecenie.Parameters[0].Value = email.Adres;
+                    polecenie.Parameters[1].Value = email.Id;
                     polecenie.ExecuteNonQuery();
                 }
                 finally
@@ -373,9 +374,9 @@ namespace DaldeZo.Controllers
         /// </summary>
         [Authorize]
         [HttpGet("[action]/{id}/{data}")]
-        public DaldeZo.Wspolne.GeneracjaPisma PobierzWygenerowanePismo(Int64 id,string data)
+        public GeneracjaPisma PobierzWygenerowanePismo(Int64 id,string data)
         {
-            DaldeZo.Wspolne.GeneracjaPisma d = new DaldeZo.Wspolne.GeneracjaPisma();
+            GeneracjaPisma d = new GeneracjaPisma();
             DateTime x1 = new DateTime();
             DateTime x2 = new DateTime();
             DateTime x3 = new DateTime();
@@ -394,7 +395,7 @@ namespace DaldeZo.Controllers
                         " cast(stmp4 as varchar(50) character set utf8),PoleBlob,dtmp2,dtmp3, cast(stmp5 as varchar(200) character set utf8), " +
                         " cast(stmp6 as varchar(200) character set utf8), cast(poleBlob2 as blob character set utf8), cast(TRESCDODATKOWA9_ODPOWIEDZ as varchar(1000) character set utf8), " +
                         " cast(TRESCDODATKOWA8_ODPOWIEDZ as varchar(1000) character set utf8), cast(TRESCDODATKOWA0_ODPOWIEDZ as varchar(1000) character set utf8) , cast(TRESCDODATKOWA1_ODPOWIEDZ as varchar(1000) character set utf8)  from Wyciagi_Zadania where id=@id", m);
-                    FirebirdSql.Data.FirebirdClient.FbParameter prmid = polecenie.Parameters.Add("@id", FirebirdSql.Data.FirebirdClient.FbDbType.Integer);
+                    FbParameter prmid = polecenie.Parameters.Add("@id", FbDbType.Integer);
                     prmid.Value = id;
                     polecenie.ExecuteNonQuery();
                     var reader = polecenie.ExecuteReader();
@@ -564,7 +565,7 @@ namespace DaldeZo.Controllers
       
         [Authorize]
         [HttpPost("[action]")]
-        public WynikZapisania UsunPelnaJednostkeBanku([FromBody] DaldeZo.Wspolne.PrzesylaneID dane)
+        public WynikZapisania UsunPelnaJednostkeBanku([FromBody] PrzesylaneID dane)
         {
             WynikZapisania d = new WynikZapisania() { Odpowiedz = "OK", Wynik1 = "", Wynik2 = "" };
           
@@ -575,8 +576,8 @@ namespace DaldeZo.Controllers
                 try
                 {
                     FbCommand polecenie = new FbCommand("delete from JednostkiBanku where id=@id", m);
-                    polecenie.Parameters.Add("@id", FirebirdSql.Data.FirebirdClient.FbDbType.Integer);
-                    ((FirebirdSql.Data.FirebirdClient.FbParameter)(polecenie.Parameters[0])).Value = dane.Id;
+                    polecenie.Parameters.Add("@id", FbDbType.Integer);
+                    polecenie.Parameters[0].Value = dane.Id;
                     polecenie.ExecuteNonQuery();
                 }
                 finally
@@ -599,7 +600,7 @@ namespace DaldeZo.Controllers
 
         [Authorize]
         [HttpPost("[action]")]
-        public WynikZapisania UsunUzytkownikaSystemu([FromBody] DaldeZo.Wspolne.PrzesylaneID dane)
+        public WynikZapisania UsunUzytkownikaSystemu([FromBody] PrzesylaneID dane)
         {
             WynikZapisania d = new WynikZapisania() { Odpowiedz = "OK", Wynik1 = "", Wynik2 = "" };
 
@@ -610,8 +611,8 @@ namespace DaldeZo.Controllers
                 try
                 {
                     FbCommand polecenie = new FbCommand("delete from uzytkownicy where id=@id", m);
-                    polecenie.Parameters.Add("@id", FirebirdSql.Data.FirebirdClient.FbDbType.Integer);
-                    ((FirebirdSql.Data.FirebirdClient.FbParameter)(polecenie.Parameters[0])).Value = dane.Id;
+                    polecenie.Parameters.Add("@id", FbDbType.Integer);
+                    polecenie.Parameters[0].Value = dane.Id;
                     polecenie.ExecuteNonQuery();
                 }
                 finally

@@ -5,7 +5,7 @@ using Microsoft.AspNetCore.Mvc;
 using FirebirdSql.Data.FirebirdClient;
 using Microsoft.Extensions.Logging;
 using Microsoft.AspNetCore.Authorization;
-using global::DaldeZo.Wspolne;
+using DaldeZo.Wspolne;
 
 namespace DaldeZo.Controllers
 {

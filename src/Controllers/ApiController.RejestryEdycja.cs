@@ -102,7 +102,7 @@ namespace DaldeZo.Controllers
 
         [Authorize]
         [HttpPost("[action]")]
-        public WynikZapisania Rejestry_DodajJednostkeBanku([FromBody]Wspolne.Rejestry_JednostkaZespol jednostka)
+        public WynikZapisania Rejestry_DodajJednostkeBanku([FromBody]Rejestry_JednostkaZespol jednostka)
         {
             WynikZapisania Wynik = new WynikZapisania() { Odpowiedz = "OK", Wynik1 = "", Wynik2 = "" };
             try
@@ -123,7 +123,7 @@ namespace DaldeZo.Controllers
                     {
                         Zapytanie = "select id from REJESTRY_JEDNOSTKA_ZESPOL where UPPER(nazwa) = @nazwa ";
                         Polecenie.CommandText = Zapytanie;
-                        Polecenie.Parameters.Add("@Nazwa", FbDbType.Text).Value = jednostka.Text.ToString().ToUpper();
+                        Polecenie.Parameters.Add("@Nazwa", FbDbType.Text).Value = jednostka.Text.ToUpper();
                         FbDataReader dr = Polecenie.ExecuteReader();
                         while (dr.Read())
                         {
@@ -187,7 +187,7 @@ namespace DaldeZo.Controllers
 
         [Authorize]
         [HttpPost("[action]")]
-        public WynikZapisania Rejestry_DodajTypWniosku([FromBody]Wspolne.Rejestry_TypyKredytow typ)
+        public WynikZapisania Rejestry_DodajTypWniosku([FromBody]Rejestry_TypyKredytow typ)
         {
             WynikZapisania Wynik = new WynikZapisania() { Odpowiedz = "OK", Wynik1 = "", Wynik2 = "" };
 
@@ -209,7 +209,7 @@ namespace DaldeZo.Controllers
                     {
                         Zapytanie = "select id from REJESTRY_TYPYKREDYTOW where UPPER(nazwa)=@nazwa";
                         Polecenie.CommandText = Zapytanie;
-                        Polecenie.Parameters.Add("@Nazwa", FbDbType.Text).Value = typ.Text.ToString().ToUpper();
+                        Polecenie.Parameters.Add("@Nazwa", FbDbType.Text).Value = typ.Text.ToUpper();
                         FbDataReader dr = Polecenie.ExecuteReader();
                         while (dr.Read())
                         {
@@ -304,7 +304,7 @@ namespace DaldeZo.Controllers
 
         [Authorize]
         [HttpPost("[action]")]
-        public WynikZapisania Rejestry_ZapiszWniosek([FromBody]Wspolne.Rejestry_Wniosek wniosek)
+        public WynikZapisania Rejestry_ZapiszWniosek([FromBody]Rejestry_Wniosek wniosek)
         {
             WynikZapisania Wynik = new WynikZapisania() { Odpowiedz = "OK", Wynik1 = "", Wynik2 = "" };
 

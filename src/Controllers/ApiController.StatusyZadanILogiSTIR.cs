@@ -257,7 +257,7 @@ namespace DaldeZo.Controllers
 
             string sqlSelect = "select ID,IDKLIENTAWDEFBANK,DATAWYSTAWIENIA, cast(OPISPROBLEMU as varchar(3000) character set utf8),ZAMKNIETE,DATAZAMKNIECIA "+
                 " from CRM_ZADANIA where DATAWYSTAWIENIA>=@dataOd";
-                if (typ.Equals("1") && this.User.FindFirst("Administrator").Value.ToString().Equals("1")) { //rodzaj != moje zadania i jestesmy administratorem
+                if (typ.Equals("1") && this.User.FindFirst("Administrator").Value.Equals("1")) { //rodzaj != moje zadania i jestesmy administratorem
                     sqlSelect=sqlSelect+" and zamkniete=0";
                 };
                 if (!sDataDo.Equals("nil")) {
@@ -481,7 +481,7 @@ namespace DaldeZo.Controllers
                             oParametryGeneracjiBlokSTIR.KatalogDefbank=r.GetValue(1).ToString();
                         }
                         if (r.GetValue(0).ToString().IndexOf("ParBlokSTIR20_Stir30")>=0) {
-                            oParametryGeneracjiBlokSTIR.Stir30=r.GetValue(1).ToString().Equals("1")?true:false;
+                            oParametryGeneracjiBlokSTIR.Stir30=r.GetValue(1).ToString().Equals("1");
                         }
                     }
                 } finally {

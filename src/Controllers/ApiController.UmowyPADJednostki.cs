@@ -60,7 +60,7 @@ namespace DaldeZo.Controllers
                             // Each line of the default answer text becomes one choice. Empty text
                             // still gives one choice with empty text, because Split always returns
                             // at least one element.
-                            string[] tabWyboryOdpowiedziStary = (tekst.Split('\n')).ToArray();
+                            string[] tabWyboryOdpowiedziStary = tekst.Split('\n');
 
                             List<PytanieUmowyWybor> zbiorWyborow = new List<PytanieUmowyWybor>();
                             // Choice Ids come from one counter shared by every question of every

@@ -62,13 +62,13 @@ namespace DaldeZo.Controllers
                     if (!filtr.DataZalozeniaOdS.Equals(""))
                     {
                         Tekst += " and r.datazalozenia >= @DataZalozeniaOd ";
-                        wiersz.Parameters.Add("@DataZalozeniaOd", FirebirdSql.Data.FirebirdClient.FbDbType.Date).Value = DateTime.ParseExact(filtr.DataZalozeniaOdS, "dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture);
+                        wiersz.Parameters.Add("@DataZalozeniaOd", FbDbType.Date).Value = DateTime.ParseExact(filtr.DataZalozeniaOdS, "dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture);
                         wynik.OpisFiltru = "Data założenia >= " + filtr.DataZalozeniaOdS;
                     }
                     if (!filtr.DataZalozeniaDoS.Equals(""))
                     {
                         Tekst += " and r.datazalozenia < @DataZalozeniaDo ";
-                        wiersz.Parameters.Add("@DataZalozeniaDo", FirebirdSql.Data.FirebirdClient.FbDbType.Date).Value = DateTime.ParseExact(filtr.DataZalozeniaDoS, "dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture).AddDays(1);
+                        wiersz.Parameters.Add("@DataZalozeniaDo", FbDbType.Date).Value = DateTime.ParseExact(filtr.DataZalozeniaDoS, "dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture).AddDays(1);
                         if (!wynik.OpisFiltru.Equals(""))
                         {
                             wynik.OpisFiltru += " i ";
@@ -79,7 +79,7 @@ namespace DaldeZo.Controllers
                     if (!filtr.DataUmowyOdS.Equals(""))
                     {
                         Tekst += " and r.data_Umowy >= @DataUmowyOd ";
-                        wiersz.Parameters.Add("@DataUmowyOd", FirebirdSql.Data.FirebirdClient.FbDbType.Date).Value = DateTime.ParseExact(filtr.DataUmowyOdS, "dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture);
+                        wiersz.Parameters.Add("@DataUmowyOd", FbDbType.Date).Value = DateTime.ParseExact(filtr.DataUmowyOdS, "dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture);
                         if (!string.IsNullOrEmpty(wynik.OpisFiltru))
                         {
                             wynik.OpisFiltru += " i ";
@@ -89,7 +89,7 @@ namespace DaldeZo.Controllers
                     if (!filtr.DataUmowyDoS.Equals(""))
                     {
                         Tekst += " and r.data_Umowy < @DataUmowyDo ";
-                        wiersz.Parameters.Add("@DataUmowyDo", FirebirdSql.Data.FirebirdClient.FbDbType.Date).Value = DateTime.ParseExact(filtr.DataUmowyDoS, "dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture).AddDays(1);
+                        wiersz.Parameters.Add("@DataUmowyDo", FbDbType.Date).Value = DateTime.ParseExact(filtr.DataUmowyDoS, "dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture).AddDays(1);
                         if (!wynik.OpisFiltru.Equals(""))
                         {
                             wynik.OpisFiltru += " i ";
@@ -99,7 +99,7 @@ namespace DaldeZo.Controllers
                     if (!CzyAdministratorRejestrow)
                     {
                         Tekst += " and (ID_JEDNOSTKA_ZESPOL in (select ID_JEDNOSTKI from REJESTRY_UZYT_JEDNOSTKI where sid=@sid)) ";
-                        wiersz.Parameters.Add("@sid", FirebirdSql.Data.FirebirdClient.FbDbType.Text).Value = this.User.FindFirst("SID").Value;
+                        wiersz.Parameters.Add("@sid", FbDbType.Text).Value = this.User.FindFirst("SID").Value;
                     }
 
                     Tekst += " order by r.datazalozenia desc, r.id desc";

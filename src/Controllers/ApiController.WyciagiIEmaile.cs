@@ -279,7 +279,7 @@ namespace DaldeZo.Controllers
                                                 " where CzyPismo=0 and odczytane=0 and wyciagi_wygenerowane.Pusty=0 and wyciagi_wygenerowane.email=0 ";
                     if (!User.FindFirst("Administrator").Value.Equals("1") && !User.FindFirst("Jednostki").Value.Equals(""))
                     {
-                        zapytanieString = zapytanieString + " and (wyciagi_wygenerowane.JednostkaBanku in (" + User.FindFirst("Jednostki").Value.ToString() + ")  or (wyciagi_zadania.KtoWpisal=cast(@login as varchar(50) character set utf8))) ";
+                        zapytanieString = zapytanieString + " and (wyciagi_wygenerowane.JednostkaBanku in (" + User.FindFirst("Jednostki").Value + ")  or (wyciagi_zadania.KtoWpisal=cast(@login as varchar(50) character set utf8))) ";
                     }
 
                     zapytanieString = zapytanieString + " order by id desc";
@@ -341,7 +341,7 @@ namespace DaldeZo.Controllers
                                                 " where CzyPismo=0 and wyciagi_wygenerowane.Pusty=0 and wyciagi_wygenerowane.email=0 ";
                     if (!User.FindFirst("Administrator").Value.Equals("1") && !User.FindFirst("Jednostki").Value.Equals(""))
                     {
-                        zapytanieString = zapytanieString + " and (wyciagi_wygenerowane.JednostkaBanku in (" + User.FindFirst("Jednostki").Value.ToString() + ")  or (wyciagi_zadania.KtoWpisal=cast(@login as varchar(50) character set utf8))) ";
+                        zapytanieString = zapytanieString + " and (wyciagi_wygenerowane.JednostkaBanku in (" + User.FindFirst("Jednostki").Value + ")  or (wyciagi_zadania.KtoWpisal=cast(@login as varchar(50) character set utf8))) ";
                     }
 
                     zapytanieString = zapytanieString + " order by id desc";
@@ -409,7 +409,7 @@ namespace DaldeZo.Controllers
 
                     if (!User.FindFirst("Administrator").Value.Equals("1") && !User.FindFirst("Jednostki").Value.Equals(""))
                     {
-                        zapytanieString = zapytanieString + " and (wyciagi_wygenerowane.JednostkaBanku in (" + User.FindFirst("Jednostki").Value.ToString() + ")  or (wyciagi_zadania.KtoWpisal=cast(@login as varchar(50) character set utf8))) ";
+                        zapytanieString = zapytanieString + " and (wyciagi_wygenerowane.JednostkaBanku in (" + User.FindFirst("Jednostki").Value + ")  or (wyciagi_zadania.KtoWpisal=cast(@login as varchar(50) character set utf8))) ";
                     }
 
                     zapytanieString = zapytanieString + " order by id desc";

@@ -84,7 +84,7 @@ namespace DaldeZo.Controllers
                         kkCRM.Waluta = dr1.GetString(5);
                         kkCRM.Saldo = dr1.GetDouble(6);
                         kkCRM.Opis = dr1.GetString(7);
-                        kkCRM.Czynne = dr1.GetInt64(8)==0?true:false ;   //ZAMKNIETE
+                        kkCRM.Czynne = dr1.GetInt64(8)==0;   //ZAMKNIETE
                         kkCRM.DataOtwarcia = dr1.GetDateTime(9).ToString("dd.MM.yyyy");
                         kkCRM.DataZamkniecia = dr1.GetDateTime(10).ToString("dd.MM.yyyy");
                         kkCRM.IdKontaDefbank = dr1.GetInt64(0);     //IDKONTAWDEFBANK_GLOWNY
@@ -453,7 +453,7 @@ namespace DaldeZo.Controllers
             }
             dr.Close();
             fbCom.Parameters.Clear();
-            if ((this.User.FindFirst("Administrator").Value.ToString().Equals("1")) || (this.User.FindFirst("CRM_4").Value.ToString().Equals("1")) || (MojaRola.Equals(3)))
+            if ((this.User.FindFirst("Administrator").Value.Equals("1")) || (this.User.FindFirst("CRM_4").Value.Equals("1")) || (MojaRola.Equals(3)))
             {
                 Moze = true;
             }
