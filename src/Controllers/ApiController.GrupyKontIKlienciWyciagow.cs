@@ -377,13 +377,6 @@ namespace DaldeZo.Controllers
         public GeneracjaPisma PobierzWygenerowanePismo(Int64 id,string data)
         {
             GeneracjaPisma d = new GeneracjaPisma();
-            DateTime x1 = new DateTime();
-            DateTime x2 = new DateTime();
-            DateTime x3 = new DateTime();
-            ApiController.WynikZapisania dd = new ApiController.WynikZapisania() { Odpowiedz = "OK", Wynik1 = "", Wynik2 = "" };
-
-            String glowna = "-1";
-            string s = "";
             string pole = "";
             try
             {
@@ -397,7 +390,6 @@ namespace DaldeZo.Controllers
                         " cast(TRESCDODATKOWA8_ODPOWIEDZ as varchar(1000) character set utf8), cast(TRESCDODATKOWA0_ODPOWIEDZ as varchar(1000) character set utf8) , cast(TRESCDODATKOWA1_ODPOWIEDZ as varchar(1000) character set utf8)  from Wyciagi_Zadania where id=@id", m);
                     FbParameter prmid = polecenie.Parameters.Add("@id", FbDbType.Integer);
                     prmid.Value = id;
-                    polecenie.ExecuteNonQuery();
                     var reader = polecenie.ExecuteReader();
                     while (reader.Read())
                     {
@@ -552,8 +544,6 @@ namespace DaldeZo.Controllers
             catch (Exception x)
             {
                 _log.LogInformation(x.ToString());
-                dd.Odpowiedz = "!";
-                dd.Wynik1 = x.ToString();
                 return null;
             }
             return d;

@@ -149,11 +149,7 @@ namespace DaldeZo.Controllers
         [HttpPost("[action]")]
         public WynikZapisania ZapiszParametryCRM([FromBody] DaneAdministracyjneCRM dane)
         {
-            WynikZapisania odp = new WynikZapisania() { Odpowiedz = "OK", Wynik1 = "", Wynik2 = "" };
-            // The reply comes entirely from ZapiszParametrBazy; the object built above is
-            // replaced.
-            odp = ZapiszParametrBazy("CRM_Konta", dane.Konta);
-            return odp;
+            return ZapiszParametrBazy("CRM_Konta", dane.Konta);
         }
 
         [Authorize]

@@ -291,8 +291,6 @@ from crm_klienci as a ";
                 return null;
             }
 
-            List<ZgodaKlienta> wyniki = new List<ZgodaKlienta>();
-
             try
             {
                 // The shared list is emptied before it is reloaded and then returned directly, so
@@ -320,8 +318,6 @@ from crm_klienci as a ";
             {
                 return null;
             }
-
-            List<KontoKlientaCRM> wyniki = new List<KontoKlientaCRM>();
 
             try
             {

@@ -252,8 +252,7 @@ namespace DaldeZo.Controllers
                     {
                         var generator = ("gen_rej_" + typ.KodProduktu).ToUpper();
                         SprawdzNazweGeneratoraRejestru(generator);
-                        List<Rejestry_Generatory> listaGen = new List<Rejestry_Generatory>();
-                        listaGen = DajListeGeneratorow(BazaFirebird, transaction);
+                        List<Rejestry_Generatory> listaGen = DajListeGeneratorow(BazaFirebird, transaction);
 
                         Boolean znaleziony = false;
 

@@ -147,8 +147,7 @@ namespace DaldeZo.Controllers
                     c.Open();
                     FbTransaction transakcja = c.BeginTransaction();
 
-                    List<Rejestry_Generatory> generatory = new List<Rejestry_Generatory>();
-                    generatory = DajListeGeneratorow(c, transakcja);
+                    List<Rejestry_Generatory> generatory = DajListeGeneratorow(c, transakcja);
                     FbCommand command = new FbCommand("select id, cast(Nazwa AS varchar(200) character SET UTF8), cast(KOD_PRODUKTU as varchar(10) character set utf8)from REJESTRY_TYPYKREDYTOW order by nazwa asc", c);
                     command.Transaction = transakcja;
                     FbDataReader reader = command.ExecuteReader();
@@ -316,7 +315,6 @@ namespace DaldeZo.Controllers
         {
             WynikZapisania rezultat = new WynikZapisania { Odpowiedz = "OK", Wynik1 = "", Wynik2 = "" };
             string id = "";
-            List<string> listaOdpowiedzi = new List<string>();
 
             try
             {

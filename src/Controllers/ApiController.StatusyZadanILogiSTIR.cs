@@ -231,7 +231,7 @@ namespace DaldeZo.Controllers
         [Authorize]
         [HttpGet("[action]/{data}")]
         public IEnumerable<UzytkownikAD> DajUzytkownikowAD(string data) {
-            List<UzytkownikAD> oLista = new List<UzytkownikAD>();
+            List<UzytkownikAD> oLista;
 
             try {
 

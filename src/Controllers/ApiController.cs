@@ -56,8 +56,6 @@ namespace DaldeZo.Controllers
 
             List<KontoKlientaCRM> GKontaklientaCRM = new List<KontoKlientaCRM>();   //Tymczasowa lista KONT KLIENTÓW CRM
 
-            KontaKlientaCRM GKontaKlientaCRMObj = new KontaKlientaCRM();
-
             try
             {
                 _log.LogInformation("Lancuch połaczenia do FB: ***; READONLY=YES");
