@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using FirebirdSql.Data.FirebirdClient;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Configuration;
 using Novell.Directory.Ldap;
@@ -107,7 +108,7 @@ namespace DaldeZo.Controllers
 
         public IActionResult Forbidden()
         {
-            return StatusCode(403);
+            return StatusCode(StatusCodes.Status403Forbidden);
         }
     }
 }

@@ -304,10 +304,6 @@ namespace DaldeZo.Controllers
             return wyn;
         }
 
-        /// <summary>
-        /// The JSON body for the e-mail endpoints. The ids are int here while the columns are bound
-        /// as BigInt.
-        /// </summary>
         public class GrupaKontN
         {
             public string Id { get; set; }
@@ -357,6 +353,10 @@ namespace DaldeZo.Controllers
             public string Mt940 { get; set; }
             public string Elix { get; set; }
         }
+        /// <summary>
+        /// The JSON body for the e-mail endpoints. The ids are int here while the columns are bound
+        /// as BigInt.
+        /// </summary>
         public class EmailKlienta
         {
             public int Id { get; set; }
