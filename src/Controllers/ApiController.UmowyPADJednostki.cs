@@ -60,17 +60,17 @@ namespace DaldeZo.Controllers
                             // Each line of the default answer text becomes one choice. Empty text
                             // still gives one choice with empty text, because Split always returns
                             // at least one element.
-                            string[] tabWyboryOdpowiedziStary = tekst.Split('\n');
+                            string[] tabWyboryOdpowiedzi = tekst.Split('\n');
 
                             List<PytanieUmowyWybor> zbiorWyborow = new List<PytanieUmowyWybor>();
                             // Choice Ids come from one counter shared by every question of every
                             // template, so they are unique across the whole response. For example,
                             // a first question with 3 choices gets Ids 1 to 3, and the next
                             // question starts at 4.
-                            for (int i1=0; i1<tabWyboryOdpowiedziStary.Count(); i1++)
+                            for (int i1=0; i1<tabWyboryOdpowiedzi.Count(); i1++)
                             {
                                 pomocnicza++;
-                                string[] narzedzie = tabWyboryOdpowiedziStary[i1].Split('|');
+                                string[] czesci = tabWyboryOdpowiedzi[i1].Split('|');
 
                                 // prawidłowy format to wartość odpowiedzi | Treść do umowy
 
@@ -80,15 +80,15 @@ namespace DaldeZo.Controllers
                                 // A line without '|' uses the same text for both the visible value
                                 // and the contract text. When a line has more than one '|',
                                 // everything after the second part is ignored.
-                                if (narzedzie.Length > 1)
+                                if (czesci.Length > 1)
                                 {
-                                    tekstNaZewnatrz = narzedzie[0];
-                                    TrescDoUmowy = narzedzie[1];
+                                    tekstNaZewnatrz = czesci[0];
+                                    TrescDoUmowy = czesci[1];
                                 }
                                 else
                                 {
-                                    tekstNaZewnatrz = narzedzie[0];
-                                    TrescDoUmowy = narzedzie[0];
+                                    tekstNaZewnatrz = czesci[0];
+                                    TrescDoUmowy = czesci[0];
                                 }
 
                                 zbiorWyborow.Add(new PytanieUmowyWybor

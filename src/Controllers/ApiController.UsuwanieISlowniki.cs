@@ -543,7 +543,7 @@ namespace DaldeZo.Controllers
                 tFBDR.Open();
                 try
                 {
-                    string conSYM = @"Select 
+                    string zapytanie = @"Select 
                                         a.TypKonta, 
                                         a.NRB, a.mku, 
                                         a.waluta, 
@@ -551,7 +551,7 @@ namespace DaldeZo.Controllers
                                         cast(a.OPISKONTA as varchar(200) character set utf8) as ok, 
                                         a.zamkniete, a.DATAOTWARCIA, a.DATAKONCA, (select w.typ_powiazania from crm_wlascicieleipozostali w where w.idklientawdefbank_glowny = a.idklientawdefbank and w.idklientawdefbank_powiazany=@id)
                                         from CRM_KONTA a where IDKLIENTAWDEFBANK in (select crm_wlascicieleipozostali.idklientawdefbank_glowny from crm_wlascicieleipozostali where crm_wlascicieleipozostali.idklientawdefbank_powiazany=@id)";
-                    FbCommand com = new FbCommand(conSYM, tFBDR);
+                    FbCommand com = new FbCommand(zapytanie, tFBDR);
                     com.Parameters.Add("@id", FbDbType.BigInt).Value = id;
                     FbDataReader ds = com.ExecuteReader();
                     while (ds.Read())
