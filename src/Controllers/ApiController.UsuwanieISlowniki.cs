@@ -199,7 +199,7 @@ namespace DaldeZo.Controllers
         }
         /// <summary>
         /// The shared response for write actions. Odpowiedz is "OK" or "!", Wynik1 holds either a
-        /// new id or the exception text, and Wynik2 is always empty in the code shown.
+        /// new id or the exception text, and Wynik2 a second value where an action has one.
         /// </summary>
         public class WynikZapisania
         {
